@@ -1,0 +1,36 @@
+using System.Data;
+using System.Data.SqlClient;
+using Microsoft.AspNetCore.Mvc;
+
+namespace MobileApi.Controllers
+{
+    [Route("api/[controller]")]
+    [ApiController]
+    public class GetCompNameController : ControllerBase
+    {
+        [HttpGet]
+        public string Get(string propertyid)
+        {
+            try
+            {
+                string compNmae = "";
+                SqlConnection conn = new SqlConnection(MobileApi.Model.global.Getconnectionstring());
+                conn.Open();
+                SqlDataAdapter adap = new SqlDataAdapter("select comp_Name from POS_Comp where property_ID=@propertyid", conn);
+                adap.SelectCommand.Parameters.AddWithValue("@propertyid", (object)propertyid ?? DBNull.Value);
+                DataSet dsl = new DataSet();
+                adap.Fill(dsl);
+                foreach(DataRow dr in dsl.Tables[0].Rows)
+                {
+                    compNmae = dr[0].ToString();
+                }
+                conn.Close();
+                return compNmae;
+            }
+            catch (Exception ex)
+            {
+                return ex.Message.ToString();
+            }
+        }
+    }
+}
