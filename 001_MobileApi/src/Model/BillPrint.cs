@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Runtime.InteropServices;
-using ZalnoRen;
 using System.Net;
 using System.Net.Mail;
 using System.Net.Http;

@@ -1,4 +1,3 @@
-using ZalnoRen;
 using System.Net.Mail;
 
 namespace MobileApi.Model
