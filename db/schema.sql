@@ -189,7 +189,7 @@ begin
   insert into pos_bill_trn (property_id, posid, dt, bill_no, bill_typ, tbl, sts, stw, pax, uid, guest, remark, total,
     roundoff, time)
   values (p_property, p_pos, p_dt, v_bill, 'D', p_tbl, 'B', coalesce(p_stw, ''), v_pax, p_uid, coalesce(p_guest, ''),
-    coalesce(p_remark, ''), v_total, v_total - (v_sub - v_disc + v_tax), localtimestamp(0));
+    coalesce(p_remark, ''), v_total, round(v_total - (v_sub - v_disc + v_tax), 2), localtimestamp(0));
   insert into pos_rec_trn (property_id, posid, dt, bill_no, settid, cc_no, amount)
   select p_property, p_pos, p_dt, v_bill, (r->>2)::int, r->>3, (r->>1)::numeric from json_array_elements(p_sett) r;
   update pos_order_trn o set bill_no = v_bill, sts = 'B'

@@ -642,7 +642,7 @@ namespace SmartPrint
                 else if (format == 2)
                 {
                     OrderFormat2(posName, OrderNo, orderDate, time, UID, itemname, itemcode, itemrate, itemqty, ShowFlag, STW, posType, tbl, OrderFlag, remark, itemRemarks, Comp_Guest, printnobefore, printnoafter);
-                    KitchenFormat2(posName, OrderNo, orderDate, time, UID, itemname, itemcode, itemrate, itemqty, ShowFlag, STW, posType, tbl, itemCost, OrderFlag, remark, itemRemarks, Comp_Guest, printnoafter, printnobefore); ;
+                    KitchenFormat2(posName, OrderNo, orderDate, time, UID, itemname, itemcode, itemrate, itemqty, ShowFlag, STW, posType, tbl, itemCost, OrderFlag, remark, itemRemarks, poscode, printnoafter, printnobefore); ;
                 }
                 else if (format == 3)
                 {
@@ -742,7 +742,7 @@ namespace SmartPrint
         /// reach the printer unchanged. Any spooler failure raises Win32Exception with the last
         /// Win32 error.
         /// </summary>
-        private static void Print(string printerName, byte[] document)
+        internal static void Print(string printerName, byte[] document)
         {
             NativeMethodss.DOC_INFO_1 docInfo = new NativeMethodss.DOC_INFO_1();
             docInfo.pDataType = "RAW";

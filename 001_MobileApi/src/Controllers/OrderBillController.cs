@@ -68,8 +68,8 @@ namespace MobileApi.Controllers
                             foreach (Variants vt in groups.variants)
                             {
                                 DataRow row1 = dt1.NewRow();
-                                row1["VARIANT_CODE"] = vt.variantcode;
-                                row1["ITEM_CODE"] = odr.itemcode;
+                                row1["VARIANTID"] = vt.variantcode;
+                                row1["ITEMID"] = odr.itemcode;
                                 row1["SN"] = odr.SN;
                                 row1["ITEM_RATE"] = vt.rate;
                                 row1["QTY"] = 1;
