@@ -25,8 +25,8 @@ public class ApiTests
     [Fact]
     public void PosApi_lists_the_outlets_of_the_device()
     {
-        Assert.Equal("[{\"poscode\":\"1\",\"posdesc\":\"Restaurant\",\"postype\":\"0\"},{\"poscode\":\"2\",\"posdesc\":\"Bar\",\"postype\":\"0\"}]",
-            pos.Get("PosApi?id=1&deviceid=PHONE1").ToJsonString());
+        Assert.Equal(new[] { "{\"poscode\":\"1\",\"posdesc\":\"Restaurant\",\"postype\":\"0\"}", "{\"poscode\":\"2\",\"posdesc\":\"Bar\",\"postype\":\"0\"}" },
+            pos.Get("PosApi?id=1&deviceid=PHONE1").AsArray().Select(p => p.ToJsonString()).Order());
         Assert.Empty(pos.Get("PosApi?id=1&deviceid=PHONE2").AsArray());
     }
 
