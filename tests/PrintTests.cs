@@ -31,7 +31,7 @@ public class Printer : IDisposable
         }
     }
 
-    /// <summary>Waits until the print queue is empty and returns what each printer printed meanwhile.</summary>
+    /// <summary>Waits until the print queue is empty and printing has stopped; returns what each printer printed.</summary>
     public Dictionary<string, List<string>> Printed(Action queue)
     {
         var before = Directory.GetFiles(Spool, "*", SearchOption.AllDirectories).ToHashSet();
@@ -42,6 +42,13 @@ public class Printer : IDisposable
             Assert.True(DateTime.Now < until, "the print queue was not emptied");
             Thread.Sleep(250);
         }
+        // A queue row is deleted with every row of the same order and kind, maybe before they are printed.
+        int count;
+        do
+        {
+            count = Directory.GetFiles(Spool, "*", SearchOption.AllDirectories).Length;
+            Thread.Sleep(1500);
+        } while (count != Directory.GetFiles(Spool, "*", SearchOption.AllDirectories).Length);
         return Printers.ToDictionary(p => p, p => Directory.GetFiles(Path.Combine(Spool, p)).Where(f => !before.Contains(f))
             .OrderBy(f => f).Select(f => Encoding.Latin1.GetString(File.ReadAllBytes(f))).ToList());
     }
