@@ -24,14 +24,12 @@ class Param
 {
     public string Name;
     public bool Output, Default;
-    public byte Type;
     public object Value;
 }
 
 class Column
 {
     public string Name;
-    public byte Type;
 }
 
 class TdsSession
@@ -251,7 +249,7 @@ class TdsSession
             byte status = R8();
             p.Output = (status & 1) != 0;
             p.Default = (status & 2) != 0;
-            p.Value = ReadTypedValue(out p.Type);
+            p.Value = ReadTypedValue(out _);
             ps.Add(p);
         }
         using var cmd = new NpgsqlCommand { Connection = pg };
