@@ -30,6 +30,7 @@ class Param
 class Column
 {
     public string Name;
+    public byte Type;
 }
 
 class TdsSession
