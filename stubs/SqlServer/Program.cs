@@ -250,7 +250,7 @@ class TdsSession
             byte status = R8();
             p.Output = (status & 1) != 0;
             p.Default = (status & 2) != 0;
-            p.Value = ReadTypedValue(out _);
+            p.Value = ReadTypedValue();
             ps.Add(p);
         }
         using var cmd = new NpgsqlCommand { Connection = pg };
@@ -411,24 +411,28 @@ class TdsSession
     }
 
     // ---- parameter values ----
-    object ReadTypedValue(out byte type)
+    object ReadTypedValue()
     {
-        type = R8();
+        var (type, max, scale) = ReadTypeInfo();
+        return type == 0xF3 ? ReadTvp() : ReadValue(type, max, scale);
+    }
+
+    // TYPE_INFO: the type byte, then its maximum length, precision and scale, or collation, as the type has them.
+    (byte type, int max, int scale) ReadTypeInfo()
+    {
+        byte type = R8();
+        int max = 0, scale = 0;
         switch (type)
         {
-            case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x6E: case 0x24:
-                R8(); return ReadValue(type, 0, 0);
-            case 0x6A: case 0x6C:
-                R8(); R8(); { byte scale = R8(); return ReadValue(type, 0, scale); }
-            case 0x28: return ReadValue(type, 0, 0);
-            case 0x29: case 0x2A: case 0x2B: { byte scale = R8(); return ReadValue(type, 0, scale); }
-            case 0xE7: case 0xEF: case 0xA7: case 0xAF:
-                { int max = R16(); pos += 5; return ReadValue(type, max, 0); }
-            case 0xA5: case 0xAD:
-                { int max = R16(); return ReadValue(type, max, 0); }
-            case 0xF3: return ReadTvp();
+            case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x6E: case 0x24: R8(); break;
+            case 0x6A: case 0x6C: R8(); R8(); scale = R8(); break;
+            case 0x29: case 0x2A: case 0x2B: scale = R8(); break;
+            case 0xE7: case 0xEF: case 0xA7: case 0xAF: max = R16(); pos += 5; break;
+            case 0xA5: case 0xAD: max = R16(); break;
+            case 0x28: case 0xF3: break;
             default: throw new InvalidOperationException("Unsupported parameter type 0x" + type.ToString("X2"));
         }
+        return (type, max, scale);
     }
 
     object ReadValue(byte type, int max, int scale)
@@ -507,18 +511,8 @@ class TdsSession
             for (int i = 0; i < count; i++)
             {
                 R32(); R16();
-                byte t = R8();
-                int max = 0, scale = 0;
-                switch (t)
-                {
-                    case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x6E: case 0x24: R8(); break;
-                    case 0x6A: case 0x6C: R8(); R8(); scale = R8(); break;
-                    case 0x29: case 0x2A: case 0x2B: scale = R8(); break;
-                    case 0xE7: case 0xEF: case 0xA7: case 0xAF: max = R16(); pos += 5; break;
-                    case 0xA5: case 0xAD: max = R16(); break;
-                }
+                cols.Add(ReadTypeInfo());
                 RBVarChar();
-                cols.Add((t, max, scale));
             }
         byte token;
         while ((token = R8()) != 0)
