@@ -18,17 +18,21 @@ public class Printer : IDisposable
         Process.Start(start);
     }
 
+    // MobilePrint's command line as the start script runs it: Mono's copy named MobilePrint.
+    const string CommandLine = "-f \"^[^ ]*/MobilePrint MobilePrint.exe\"";
+
+    public static bool Running()
+    {
+        var pgrep = Process.Start("pgrep", CommandLine);
+        pgrep.WaitForExit();
+        return pgrep.ExitCode == 0;
+    }
+
     // Only one MobilePrint runs at a time (it checks at its start), so the last one must be gone first.
     static void Stop()
     {
-        Process.Start("pkill", "-f \"^mono MobilePrint.exe\"").WaitForExit();
-        for (int i = 0; i < 100; i++)
-        {
-            var running = Process.Start("pgrep", "-f \"^mono MobilePrint.exe\"");
-            running.WaitForExit();
-            if (running.ExitCode != 0) break;
-            Thread.Sleep(100);
-        }
+        Process.Start("pkill", CommandLine).WaitForExit();
+        for (int i = 0; i < 100 && Running(); i++) Thread.Sleep(100);
     }
 
     /// <summary>Waits until the print queue is empty and printing has stopped; returns what each printer printed.</summary>
@@ -74,6 +78,21 @@ public class PrintTests : IClassFixture<Printer>
     static readonly object Paneer = Pos.Item(1, "1", "2", 250, "1", "1");
     static readonly object Cola = Pos.Item(2, "8", "2", 60, "2", "2");
     static readonly object Pizza = Pos.Item(3, "5", "1", 300, "1", "1", variants: new[] { new { variants = new[] { new { variantcode = "1", variantname = "Large", rate = "50", Qty = 1.0 } } } });
+
+    [Fact]
+    public void A_second_start_writes_the_autostart_entry_and_exits_while_the_first_goes_on_printing()
+    {
+        string run = Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".mono/registry/CurrentUser/software/microsoft/windows/currentversion/run/values.xml");
+        for (int i = 0; i < 600 && !Printer.Running(); i++) Thread.Sleep(100);
+        File.Delete(run);
+        var start = new ProcessStartInfo("bash", "stubs/start-smartprint.sh") { WorkingDirectory = Pos.Root };
+        start.Environment["PRINTER_SPOOL"] = printer.Spool;
+        Assert.True(Process.Start(start).WaitForExit(30000), "the second MobilePrint is still running");
+        Assert.Contains("AutoPrint", File.ReadAllText(run));
+        var printed = printer.Printed(() => SaveOrder("1", "D1", null, Paneer));
+        Assert.Contains("Table : D1", Assert.Single(printed["ORDER-SLIP"]));
+        Assert.Single(printed["KOT-MAIN"]);
+    }
 
     [Fact]
     public void A_new_order_prints_a_ticket_per_kitchen_and_the_order_slip()
