@@ -59,7 +59,6 @@ class TdsSession
             while (true)
             {
                 byte type = ReadMessage();
-                if (type == 0) break;
                 switch (type)
                 {
                     case 0x12: PreLogin(); break;
@@ -88,29 +87,17 @@ class TdsSession
         byte[] head = new byte[8];
         while (true)
         {
-            if (!ReadExact(head)) return 0;
+            net.ReadExactly(head);
             type = head[0];
             int len = (head[2] << 8) | head[3];
             byte[] body = new byte[len - 8];
-            if (!ReadExact(body)) return 0;
+            net.ReadExactly(body);
             msg.Write(body);
             if ((head[1] & 0x01) != 0) break;
         }
         req = msg.ToArray();
         pos = 0;
         return type;
-    }
-
-    bool ReadExact(byte[] b)
-    {
-        int n = 0;
-        while (n < b.Length)
-        {
-            int r = net.Read(b, n, b.Length - n);
-            if (r <= 0) return false;
-            n += r;
-        }
-        return true;
     }
 
     void Flush()
@@ -275,18 +262,18 @@ class TdsSession
         Flush();
     }
 
-    static NpgsqlParameter Untyped(string name, object value)
+    static NpgsqlParameter Untyped(string name, object value) =>
+        new NpgsqlParameter(name, NpgsqlDbType.Unknown) { Value = (object)Text(value) ?? DBNull.Value };
+
+    // A value as PostgreSQL reads it from text.
+    static string Text(object value) => value switch
     {
-        string text = value switch
-        {
-            null => null,
-            DateTime d => d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
-            bool b => b ? "true" : "false",
-            IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
-            _ => value.ToString()
-        };
-        return new NpgsqlParameter(name, NpgsqlDbType.Unknown) { Value = (object)text ?? DBNull.Value };
-    }
+        null => null,
+        DateTime d => d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture),
+        bool b => b ? "true" : "false",
+        IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
+        _ => value.ToString()
+    };
 
     // Runs the command; for a procedure call with output parameters their values come from the first
     // row's columns of the same name and no result set is sent.
@@ -384,12 +371,7 @@ class TdsSession
         if (type == 0xE7)
         {
             if (v == null) { W64(-1); return; }
-            string s = v switch
-            {
-                IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
-                _ => v.ToString()
-            };
-            byte[] b = Encoding.Unicode.GetBytes(s);
+            byte[] b = Encoding.Unicode.GetBytes(Text(v));
             W64(b.Length);
             if (b.Length > 0) { W32(b.Length); W(b); }
             W32(0);
@@ -529,15 +511,9 @@ class TdsSession
             {
                 if (i > 0) sb.Append(',');
                 object v = ReadValue(cols[i].type, cols[i].max, cols[i].scale);
-                sb.Append(v switch
-                {
-                    null => "null",
-                    bool b => b ? "true" : "false",
-                    string s => System.Text.Json.JsonSerializer.Serialize(s),
-                    DateTime d => "\"" + d.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture) + "\"",
-                    IFormattable f => f.ToString(null, CultureInfo.InvariantCulture),
-                    _ => System.Text.Json.JsonSerializer.Serialize(v.ToString())
-                });
+                // Numbers and booleans stand bare, everything else as a JSON string.
+                bool bare = v is bool || (v is IFormattable && v is not DateTime);
+                sb.Append(v == null ? "null" : bare ? Text(v) : System.Text.Json.JsonSerializer.Serialize(Text(v)));
             }
             sb.Append(']');
         }
