@@ -17,8 +17,8 @@ if ! as_pg "$bin/pg_ctl -D $data status" >/dev/null 2>&1; then
 fi
 psql="psql -h 127.0.0.1 -p $pgport -U postgres -v ON_ERROR_STOP=1 -q"
 $psql -d postgres -c "drop database if exists $db with (force)" -c "create database $db"
-[ ! -f "$root/db/schema.sql" ] || $psql -d "$db" -f "$root/db/schema.sql"
-[ ! -f "$root/db/sample.sql" ] || $psql -d "$db" -v machinename="${POS_MACHINE:-$(hostname)}" -f "$root/db/sample.sql"
+$psql -d "$db" -f "$root/db/schema.sql"
+$psql -d "$db" -v machinename="${POS_MACHINE:-$(hostname)}" -f "$root/db/sample.sql"
 if ! (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null; then
   dotnet build "$root/stubs/SqlServer" -c Release -o "$root/stubs/SqlServer/bin/out" -v q -nologo >/dev/null
   PG_CONNECTION="Host=127.0.0.1;Port=$pgport;Username=postgres;Pooling=false" SQLSERVER_PORT=$port \
