@@ -67,9 +67,8 @@ public class ApiTests
     [Fact]
     public void SaveOrder_opens_the_table_and_queues_the_kitchen_ticket()
     {
-        var variants = new[] { new { variants = new[] { new { variantcode = "1", variantname = "Large", rate = "50", Qty = 1.0 } } } };
         var r = pos.Post("SaveOrder", Pos.Order("1", "T2", new[] {
-            Pos.Item(1, "5", "1", 300, "1", "1", variants: variants),
+            Pos.Item(1, "5", "1", 300, "1", "1", variants: Pos.Large),
             Pos.Item(2, "6", "1", 150, "1", "1", name: "Chef Special"),
             Pos.Item(3, "8", "2", 60, "2", "2") }));
         Assert.Equal("true", (string)r["status"]);
@@ -139,8 +138,7 @@ public class ApiTests
     public void OrderBill_returns_the_bill_text_and_charges_the_card()
     {
         double before = double.Parse(pos.Http.GetStringAsync("api/GetCardBalance?cardno=CARD100").Result);
-        var variants = new[] { new { variants = new[] { new { variantcode = "1", variantname = "Large", rate = "50", Qty = 1.0 } } } };
-        var r = pos.Post("OrderBill", Pos.Order("1", "TX3", new[] { Pos.Item(1, "5", "1", 300, "1", "1", variants: variants), Pos.Item(2, "8", "2", 60, "2", "2") }, "CARD100"));
+        var r = pos.Post("OrderBill", Pos.Order("1", "TX3", new[] { Pos.Item(1, "5", "1", 300, "1", "1", variants: Pos.Large), Pos.Item(2, "8", "2", 60, "2", "2") }, "CARD100"));
         Assert.Equal("true", (string)r["status"]);
         string text = (string)r["message"];
         // 300 + 120; taxes 7.50 + 7.50 + 12.00 + 3.30 + 1.65 = 31.95; 451.95 rounds to 452.

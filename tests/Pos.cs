@@ -53,6 +53,9 @@ public class Pos : IDisposable
     public JsonNode Post(string url, object body) =>
         JsonNode.Parse(Http.PostAsJsonAsync("api/" + url, body).Result.Content.ReadAsStringAsync().Result);
 
+    /// <summary>The item groups of a Pizza (item 5) ordered Large (variant 1, 50 more).</summary>
+    public static readonly object Large = new[] { new { variants = new[] { new { variantcode = "1", variantname = "Large", rate = "50", Qty = 1.0 } } } };
+
     public static object Item(int sn, string code, string qty, double rate, string stru, string grp, string disc = null, string name = null, object variants = null) =>
         new { SN = sn, itemcode = code, itemqty = qty, itemrate = rate, itemtaxstru = stru, groupcode = grp, itemdisc = disc, Extra1 = name, itemgroups = variants };
 

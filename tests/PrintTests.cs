@@ -77,7 +77,7 @@ public class PrintTests : IClassFixture<Printer>
 
     static readonly object Paneer = Pos.Item(1, "1", "2", 250, "1", "1");
     static readonly object Cola = Pos.Item(2, "8", "2", 60, "2", "2");
-    static readonly object Pizza = Pos.Item(3, "5", "1", 300, "1", "1", variants: new[] { new { variants = new[] { new { variantcode = "1", variantname = "Large", rate = "50", Qty = 1.0 } } } });
+    static readonly object Pizza = Pos.Item(3, "5", "1", 300, "1", "1", variants: Pos.Large);
 
     [Fact]
     public void A_second_start_writes_the_autostart_entry_and_exits_while_the_first_goes_on_printing()
