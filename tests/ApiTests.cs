@@ -1,3 +1,4 @@
+using System.Net;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -20,6 +21,15 @@ public class ApiTests
         Assert.Contains("Device Not Found", Login(pos, "S1", "1234", "PHONE2"));
         Assert.Contains("Device Not Found", Login(pos, "S1", "1234", "NEWPHONE"));
         Assert.Equal(1, Pos.Sql("select * from POS_Device_Setup where DeviceID='NEWPHONE'").Rows.Count);
+        try
+        {
+            Pos.Sql("update POS_EMP_MST set status='I' where userid='S2' returning 1");
+            Assert.Contains("Incorrect User ID", Login(pos, "S2", "1234", "PHONE1"));
+        }
+        finally
+        {
+            Pos.Sql("update POS_EMP_MST set status='A' where userid='S2' returning 1");
+        }
     }
 
     [Fact]
@@ -100,6 +110,7 @@ public class ApiTests
         var bill = pos.Get("GetBillItems?propertyid=1&poscode=1&tbl=TX1");
         Assert.Equal("660.00|66.00|50.34|644.00", $"{bill["subTotal"]}|{bill["discount"]}|{bill["taxes"]}|{bill["total"]}");
         Assert.Equal("Water", (string)bill["item"][2]["itemname"]);
+        Assert.Equal(HttpStatusCode.InternalServerError, pos.Http.GetAsync("api/GetBillItems?propertyid=one&poscode=1&tbl=TX1").Result.StatusCode);
         try
         {
             string Total(string by, double dbl)
@@ -150,17 +161,24 @@ public class ApiTests
         var plain = pos.Post("OrderBill", Pos.Order("1", "TX4", new[] { Pos.Item(1, "3", "1", 40, "1", "1") }));
         Assert.Contains("Gross Amount               42.00", (string)plain["message"]);
         Assert.Equal(before - 452, double.Parse(pos.Http.GetStringAsync("api/GetCardBalance?cardno=CARD100").Result));
+        // A plain Pizza after a Large one stays its own line, though a Butter Naan before them has no variants either.
+        var twoPizzas = pos.Post("OrderBill", Pos.Order("1", "TX6", new[] { Pos.Item(1, "3", "1", 40, "1", "1"), Pos.Item(2, "5", "1", 300, "1", "1", variants: Pos.Large), Pos.Item(3, "5", "1", 300, "1", "1") }));
+        Assert.Equal(2, ((string)twoPizzas["message"]).Split("Pizza                  1  300.00").Length - 1);
     }
 
     [Fact]
     public void A_malformed_quantity_saves_nothing()
     {
         object count() => Pos.Scalar("select count(*) from POS_ORDER_TRN");
+        long sessions() => Convert.ToInt64(Pos.Scalar("select count(*) from pg_stat_activity where datname='pos'"));
         var before = count();
         var bad = Pos.Order("1", "TX5", new[] { Pos.Item(1, "1", "two", 250, "1", "1") });
         var r = pos.Post("SaveOrder", bad);
         Assert.Equal("false", (string)r["status"]);
         Assert.Contains("two", (string)r["message"]);
+        long open = sessions();
+        for (int i = 0; i < 3; i++) pos.Post("SaveOrder", bad);
+        Assert.Equal(open, sessions());
         Assert.Equal("false", (string)pos.Post("OrderBill", bad)["status"]);
         var bill = JsonNode.Parse("{\"propertyid\":1,\"pos\":\"1\",\"tbl\":\"TX5\",\"item\":[{\"SN\":1,\"itemcode\":\"1\",\"itemname\":\"Paneer Tikka\",\"itemqty\":\"two\",\"itemrate\":250,\"itemtaxstru\":\"1\",\"itemtype\":\"I\",\"orderno\":\"1\"}]}");
         Assert.Equal("Error", (string)pos.Post("SaveBill", bill)["status"]);

@@ -19,7 +19,7 @@ namespace MobileApi.Controllers
         {
             try
             {
-                SqlConnection conn = new SqlConnection(MobileApi.Model.global.Getconnectionstring());
+                using SqlConnection conn = new SqlConnection(MobileApi.Model.global.Getconnectionstring());
                 conn.Open();
                 SqlDataAdapter adap = new SqlDataAdapter("select Description from POS_Online_MST where Flag='CM'", conn);
                 DataSet ds = new DataSet();
@@ -36,8 +36,7 @@ namespace MobileApi.Controllers
             }
             catch (Exception e)
             {
-                var orderlist = new List<comptype>();
-                return orderlist;
+                throw;
             }
         }
     }

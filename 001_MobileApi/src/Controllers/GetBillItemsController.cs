@@ -106,8 +106,7 @@ namespace MobileApi.Controllers
             }
             catch (Exception ex)
             {
-                BillGeneration getbillitems = new BillGeneration();
-                return getbillitems;
+                throw;
             }
         }
     }

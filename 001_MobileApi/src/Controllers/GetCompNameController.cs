@@ -14,7 +14,7 @@ namespace MobileApi.Controllers
             try
             {
                 string compNmae = "";
-                SqlConnection conn = new SqlConnection(MobileApi.Model.global.Getconnectionstring());
+                using SqlConnection conn = new SqlConnection(MobileApi.Model.global.Getconnectionstring());
                 conn.Open();
                 SqlDataAdapter adap = new SqlDataAdapter("select comp_Name from POS_Comp where property_ID=@propertyid", conn);
                 adap.SelectCommand.Parameters.AddWithValue("@propertyid", (object)propertyid ?? DBNull.Value);
@@ -29,7 +29,7 @@ namespace MobileApi.Controllers
             }
             catch (Exception ex)
             {
-                return ex.Message.ToString();
+                throw;
             }
         }
     }

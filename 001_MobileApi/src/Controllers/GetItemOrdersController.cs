@@ -41,7 +41,7 @@ namespace MobileApi.Controllers
             catch (Exception)
             {
 
-                return null;
+                throw;
             }
 
 

@@ -16,7 +16,7 @@ namespace MobileApi.Controllers
         {
             try
             {
-                SqlConnection Connt = new SqlConnection(@global.Getconnectionstring());
+                using SqlConnection Connt = new SqlConnection(@global.Getconnectionstring());
                 Connt.Open();
                 SqlDataAdapter sda = new SqlDataAdapter("select UserID,Name from POS_EMP_MST where Property_ID='" + id.ToString() + "'", Connt);
                 DataSet dst = new DataSet();
@@ -36,8 +36,7 @@ namespace MobileApi.Controllers
             }
             catch (Exception)
             {
-                List<steward> LT = new List<steward>();
-                return LT;
+                throw;
             }
 
 

@@ -46,7 +46,7 @@ namespace MobileApi.Controllers
         {
             try
             {
-                SqlConnection Connt = new SqlConnection(@global.sampleConnectionString);
+                using SqlConnection Connt = new SqlConnection(@global.sampleConnectionString);
                 Connt.Open();
                 SqlDataAdapter sda = new SqlDataAdapter("select a.POSid,Table_No,a.STS,a.STW,b.Floor_Desc from POS_Table_MST a left outer join POS_Floor_Mst b on a.Floor=b.ID where a.Property_id=@propertyid and a.POSID=@poscode and Floor_Desc=@section order  by Ttop,Table_no  ", Connt);
                 sda.SelectCommand.Parameters.AddWithValue("@propertyid", propertyid);
@@ -72,8 +72,7 @@ namespace MobileApi.Controllers
             }
             catch (Exception)
             {
-                List<TableMaster> LT = new List<TableMaster>();
-                return LT;
+                throw;
             }
 
 

@@ -84,7 +84,7 @@ namespace MobileApi.Controllers
 
             try
             {
-                SqlConnection Connt = new SqlConnection(@global.sampleConnectionString);
+                using SqlConnection Connt = new SqlConnection(@global.sampleConnectionString);
                 Connt.Open();
                 SqlDataAdapter sda = new SqlDataAdapter("select a.POSid,Table_No,STS,STW,b.Floor_Desc from POS_Table_MST a left outer join POS_Floor_Mst b on a.Floor=b.ID and a.POSID=b.posid where  a.Property_id=@propertyid and a.POSID=@poscode order  by Ttop,Table_no ", Connt);
                 sda.SelectCommand.Parameters.AddWithValue("@propertyid", propertyid);
@@ -109,8 +109,7 @@ namespace MobileApi.Controllers
             }
             catch (Exception)
             {
-                List<TableMaster> LT = new List<TableMaster>();
-                return LT;
+                throw;
             }
 
 

@@ -65,7 +65,7 @@ namespace MobileApi.Controllers
             catch (Exception)
             {
 
-                return null;
+                throw;
             }
 
 

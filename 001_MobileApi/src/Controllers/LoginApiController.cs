@@ -45,7 +45,7 @@ namespace MobileApi.Controllers
         {
             loginresult lst = new loginresult();
             string userpwd="";
-            SqlConnection con = new SqlConnection(@global.Getconnectionstring());
+            using SqlConnection con = new SqlConnection(@global.Getconnectionstring());
             con.Open();
             string statustoken = "";
             SqlDataAdapter da = new SqlDataAdapter("select * from POS_Device_Setup where Deviceid=@deviceid", con);
@@ -85,7 +85,7 @@ namespace MobileApi.Controllers
 
             if (statustoken == "OK")
             {
-                SqlCommand cmd = new SqlCommand("select pwd,userTyp from POS_emp_Mst where userid=@uid and property_id=@propertyid", con);
+                SqlCommand cmd = new SqlCommand("select pwd,userTyp from POS_emp_Mst where userid=@uid and property_id=@propertyid and status='A'", con);
                 cmd.Parameters.AddWithValue("@uid", uid ?? "");
                 cmd.Parameters.AddWithValue("@propertyid", propertyid ?? "");
                 SqlDataReader dr;

@@ -16,7 +16,7 @@ namespace MobileApi.Controllers
             try
             {
                 string strmsg="";
-                SqlConnection con = new SqlConnection();               
+                using SqlConnection con = new SqlConnection();               
                 con.ConnectionString = @global.Getconnectionstring();
                 con.Open();
                 // Get System Date

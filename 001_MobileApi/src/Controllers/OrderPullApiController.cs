@@ -16,7 +16,7 @@ namespace MobileApi.Controllers
             try
             {
                 Orders order = new Orders();
-                SqlConnection con = new SqlConnection(@global.Getconnectionstring());
+                using SqlConnection con = new SqlConnection(@global.Getconnectionstring());
                 con.Open();
                 List<string> strlst = new List<string>();
 
@@ -42,7 +42,7 @@ namespace MobileApi.Controllers
             catch(Exception ex)
             {
 
-                return null;
+                throw;
 
             }
 

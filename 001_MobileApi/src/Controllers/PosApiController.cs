@@ -15,7 +15,7 @@ namespace MobileApi.Controllers
 			try
 			{
                 List<PosMaster> lst = new List<PosMaster>();
-                SqlConnection con = new SqlConnection(@global.Getconnectionstring());
+                using SqlConnection con = new SqlConnection(@global.Getconnectionstring());
                 con.Open();
                 SqlDataAdapter da = new SqlDataAdapter("select ID,POS_DESC,POS_TYP from POS_POS_MST where  Property_ID=@id and ID in(Select POSID from POS_Device_Setup where DeviceID=@deviceid)", con);
                 da.SelectCommand.Parameters.AddWithValue("@id", id.ToString());
@@ -36,8 +36,7 @@ namespace MobileApi.Controllers
             }
 			catch(Exception ex)
 			{
-                List<PosMaster> lst = new List<PosMaster>();
-                return lst;
+                throw;
 
             }
         }

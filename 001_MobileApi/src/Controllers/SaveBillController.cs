@@ -21,7 +21,7 @@ namespace MobileApi.Controllers
                 DataTable dttax1 = @global.TaxTrn();
                 DataTable dtset = @global.Settlement();
 
-                SqlConnection con = new SqlConnection();
+                using SqlConnection con = new SqlConnection();
                 con.ConnectionString = @global.Getconnectionstring();
                 con.Open();
                 // Get System Date

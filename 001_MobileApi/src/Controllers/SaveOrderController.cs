@@ -16,7 +16,7 @@ namespace MobileApi.Controllers
             try
             {
 
-                System.Data.SqlClient.SqlConnection CON = new System.Data.SqlClient.SqlConnection();
+                using System.Data.SqlClient.SqlConnection CON = new System.Data.SqlClient.SqlConnection();
                 CON.ConnectionString = global.Getconnectionstring();
                 CON.Open();
                 System.DateTime trndt = System.DateTime.Now;

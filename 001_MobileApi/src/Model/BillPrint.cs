@@ -454,16 +454,16 @@ namespace MobileApi.Model
                                     // to merge lines.
                                     strvarants = strvarants + dr4var["Variant_Name"].ToString() + "/";
                                 }
-                                // The three Contains checks are separate, so a line merges
-                                // whenever its id, name and variant string each appear somewhere,
-                                // even on different rows. The quantity is then added to the first
-                                // row with that name, and the rate of that first row applies.
-                                if (itemcode.Contains(dr4item["Itemid"].ToString()) && itemname.Contains(strname) && variants.Contains(strvarants))
+                                // A line merges into the first earlier row with the same id, name
+                                // and variant string; its quantity is added to that row, whose
+                                // rate applies.
+                                int same = Enumerable.Range(0, variants.Count).FirstOrDefault(y => (string)itemcode[y] == dr4item["Itemid"].ToString() && (string)itemname[y] == strname && (string)variants[y] == strvarants, -1);
+                                if (same >= 0)
                                 {
                                     // The first time, a quantity is stored as the raw column
                                     // string. After a merge it becomes a double, so printed
                                     // quantities can switch format, for example "1.000" to "2".
-                                    itemqty[itemname.IndexOf(strname)] = Convert.ToDouble(itemqty[itemname.IndexOf(strname)]) + Convert.ToDouble(dr4item["Item_Qty"].ToString());
+                                    itemqty[same] = Convert.ToDouble(itemqty[same]) + Convert.ToDouble(dr4item["Item_Qty"].ToString());
                                 }
                                 else
                                 {
@@ -575,7 +575,7 @@ namespace MobileApi.Model
                     string compname = "";
                     // A second connection, separate from the one PrintBill uses. The last POS_Comp
                     // row supplies the company name.
-                    SqlConnection con = new SqlConnection(global.Getconnectionstring());
+                    using SqlConnection con = new SqlConnection(global.Getconnectionstring());
                     con.Open();
                     SqlDataAdapter sda1 = new SqlDataAdapter("select comp_Name from POS_Comp ", con);
                     DataSet dt1 = new DataSet();

@@ -22,7 +22,7 @@ namespace MobileApi.Model
         public static System.Data.DataSet getdataset(string strsql, string table)
         {
             System.Data.DataSet dataset = new System.Data.DataSet();
-            SqlConnection conn = new SqlConnection();
+            using SqlConnection conn = new SqlConnection();
             conn.ConnectionString = sampleConnectionString;
             conn.Open();
             SqlDataAdapter dataadap = new SqlDataAdapter(strsql, conn);
@@ -34,7 +34,7 @@ namespace MobileApi.Model
         public static System.Data.DataSet getdataset(string strsql, string table, params SqlParameter[] parameters)
         {
             System.Data.DataSet dataset = new System.Data.DataSet();
-            SqlConnection conn = new SqlConnection();
+            using SqlConnection conn = new SqlConnection();
             conn.ConnectionString = sampleConnectionString;
             conn.Open();
             SqlDataAdapter dataadap = new SqlDataAdapter(strsql, conn);
@@ -58,7 +58,7 @@ namespace MobileApi.Model
         {
             string TaxData = "";
             SqlDataAdapter taxa;
-            SqlConnection conn = new SqlConnection();
+            using SqlConnection conn = new SqlConnection();
             conn.ConnectionString = sampleConnectionString;
             conn.Open();
             if (strtaxes == null)
@@ -142,7 +142,7 @@ namespace MobileApi.Model
         {
             double dbl_tax = 0;
             taxable = 0;
-            SqlConnection conn = new SqlConnection();
+            using SqlConnection conn = new SqlConnection();
             conn.ConnectionString = sampleConnectionString;
             conn.Open();
             SqlDataAdapter adapdstaxcalc = new SqlDataAdapter("select base,TaxOn,Factor,taxNo,CalCulatedOn from POS_TAXSTRUTRN where taxcodeID=@taxcode and taxstruID=@taxstru", conn);
@@ -212,7 +212,7 @@ namespace MobileApi.Model
             try
             {
                 double dbl_tax = 0;
-                SqlConnection conn = new SqlConnection();
+                using SqlConnection conn = new SqlConnection();
                 conn.ConnectionString = sampleConnectionString;
                 conn.Open();
                 SqlDataAdapter adapdstaxcalc;
@@ -264,7 +264,7 @@ namespace MobileApi.Model
             }
             catch (Exception ex)
             {
-                return 0;
+                throw;
             }
         }
 
@@ -273,7 +273,7 @@ namespace MobileApi.Model
             double rval = 0;
             double roundby = 0;
             string by = "";
-            SqlConnection conn = new SqlConnection();
+            using SqlConnection conn = new SqlConnection();
             conn.ConnectionString = sampleConnectionString;
             conn.Open();
             SqlDataAdapter adapt_Round = new SqlDataAdapter("Select Round_Dbl,Round_By from POS_Config", conn);
@@ -360,7 +360,7 @@ namespace MobileApi.Model
         public static void ExecuteNon(string strsql)
         {
             DataSet dataset = new DataSet();
-            SqlConnection conn = new SqlConnection();
+            using SqlConnection conn = new SqlConnection();
             conn.ConnectionString = sampleConnectionString;
             conn.Open();
             SqlCommand cmd = new SqlCommand();
