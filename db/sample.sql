@@ -82,4 +82,4 @@ values ('KOT-MAIN', 'K', :'machinename', '1', '1', '1', '', ''),
        ('ORDER-SLIP', 'O', :'machinename', '1', '1', '', '', ''),
        ('BILL', 'B', :'machinename', '1', '1', '', '', ''),
        ('TG-BAR', 'T', :'machinename', '2', '2', '2', '', 'Bar Group'),
-       ('TBL-T1', 'T', :'machinename', '1', '1', '', '1', 'T1');
+       ('TBL-T1', 'T', :'machinename', '1', '1', '1', '', 'T1');

@@ -124,10 +124,10 @@ public class PrintTests : IClassFixture<Printer>
             (6, "1", "F6", "KOT-MAIN KOT-BAR ORDER-SLIP", "PACKING"),
             (8, "1", "F8", "KOT-MAIN KOT-BAR ORDER-SLIP", "Asha Rao"),
             (9, "1", "F9", "KOT-MAIN KOT-BAR", "Large"),
-            (12, "1", "F12", "KOT-MAIN KOT-BAR", "CGST"),
+            (12, "1", "F12", "KOT-MAIN KOT-BAR", "Gross Amount:" + "136.95".PadLeft(27)),
             (99, "1", "F99", "KOT-MAIN KOT-BAR", "Paneer Tikka"),
         };
-        Pos.Sql("insert into POS_Printer (printer,flag,machinename,posid,pos_code,kit_code,id,tbl) values ('TBL-F3','T',@m,'1','1','','1','F3') returning 1", ("@m", Machine));
+        Pos.Sql("insert into POS_Printer (printer,flag,machinename,posid,pos_code,kit_code,id,tbl) values ('TBL-F3','T',@m,'1','1','1','','F3') returning 1", ("@m", Machine));
         try
         {
             foreach (var c in cases)
@@ -149,7 +149,7 @@ public class PrintTests : IClassFixture<Printer>
     {
         string order = SaveOrder("1", "M1", "N", Paneer, Cola);
         Pos.Sql("insert into POS_ITEM_TRN_MOD (posid,dt,order_no,sn,s_no,itemid,item_desc,item_qty,item_rate) values " +
-            "('1',current_date,@o,1,1,1,'Paneer Tikka',1,250),('1',current_date,@o,1,2,8,'Cola',2,60),('1',current_date,@o,1,3,2,'Veg Soup',1,120) returning 1", ("@o", order));
+            "('1',current_date,@o,1,1,1,'Paneer Tikka',1,250),('1',current_date,@o,1,2,8,'Cola',2,60),('1',current_date,@o,1,3,2,'Veg Soup',1,120),('1',current_date,@o,1,4,8,'Cola',1,60) returning 1", ("@o", order));
         Pos.Sql("update POS_Config set MODDEL_ORD=true returning 1");
         try
         {
@@ -212,11 +212,15 @@ public class PrintTests : IClassFixture<Printer>
     public void An_unknown_printer_gets_nothing_and_printing_goes_on()
     {
         Pos.Sql("insert into POS_Printer (printer,flag,machinename,posid,pos_code,kit_code,id,tbl) values ('NO-SUCH','K',@m,'1','1','1','','') returning 1", ("@m", Machine));
+        string log = Path.Combine(Pos.Root, "002_SmartPrint/bin/Debug/net48/Doc/SmartPrint" + DateTime.Now.ToString("ddMMyyyy") + ".txt");
+        int errors() => File.Exists(log) ? File.ReadAllLines(log).Count(l => l.EndsWith(" Invalid printer name")) : 0;
+        int before = errors();
         try
         {
             string second = null;
             var printed = printer.Printed(() => { SaveOrder("1", "U1", null, Paneer); second = SaveOrder("1", "U2", null, Cola); });
             Assert.False(Directory.Exists(Path.Combine(printer.Spool, "NO-SUCH")));
+            Assert.Equal(before + 1, errors());
             Assert.Contains(printed["KOT-BAR"], t => t.Contains("Table : U2"));
             Assert.Equal(2, printed["ORDER-SLIP"].Count);
         }

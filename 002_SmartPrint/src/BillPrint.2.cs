@@ -285,7 +285,7 @@ namespace SmartPrint
                     mystr = stringToPrint;
                     // The text built so far is written in one piece, after the logo bytes and
                     // before any QR image.
-                    bw.Write(stringToPrint);
+                    bw.Write(stringToPrint.ToCharArray());
 
                     string myupiid = "";
                     string mymrntname = "";
@@ -338,7 +338,7 @@ namespace SmartPrint
                     }
                     if(!ShowFlag)
                         stringToPrint = stringToPrint + Convert.ToChar(27).ToString() + "i";
-                    bw.Write(stringToPrint);
+                    bw.Write(stringToPrint.ToCharArray());
                     bw.Flush();
                 }
                 // Every printer row flagged 'B' for this machine gets the same byte array. With no
@@ -350,6 +350,7 @@ namespace SmartPrint
                     cmd.Parameters.AddWithValue("@MachineName", global.MachineName ?? "");
                     cmd.Connection = global.conn;
                     SqlDataReader dr = cmd.ExecuteReader();
+                    using (dr)
                     while (dr.Read())
                     {
                         Print(dr["Printer"].ToString(), ms.ToArray());
@@ -567,7 +568,7 @@ namespace SmartPrint
                         stringToPrint = stringToPrint + Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + Footer + '\n';
 
                     mystr = stringToPrint;
-                    bw.Write(stringToPrint);
+                    bw.Write(stringToPrint.ToCharArray());
 
                     string myupiid = "";
                     string mymrntname = "";
@@ -613,7 +614,7 @@ namespace SmartPrint
                     }
                     if (!ShowFlag)
                         stringToPrint = stringToPrint + Convert.ToChar(27).ToString() + "i";
-                    bw.Write(stringToPrint);
+                    bw.Write(stringToPrint.ToCharArray());
                     bw.Flush();
                 }
                 if (!ShowFlag)
@@ -647,6 +648,7 @@ namespace SmartPrint
                     cmd.Parameters.AddWithValue("@MachineName", global.MachineName ?? "");
                     cmd.Connection = global.conn;
                     SqlDataReader dr1 = cmd.ExecuteReader();
+                    using (dr1)
                     while (dr1.Read())
                     {
                         Print(dr1["Printer"].ToString(), ms.ToArray());

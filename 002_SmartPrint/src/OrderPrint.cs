@@ -259,7 +259,9 @@ namespace SmartPrint
                 int printnobefore = 0;
                 string GuestName = "";
                 string Phone = "";
-                double totalDiscount = 0;
+                // Per kitchen description: the discount (index 0) and each tax in m_strTax order (from
+                // index 1) of that kitchen's lines, for the totals of KitchenFormat12.
+                Hashtable kitchenTotals = new Hashtable();
 
                 // All lookups run on the shared global.conn. Each reader is disposed before the
                 // next ExecuteReader, because a single connection cannot have two open readers
@@ -296,11 +298,12 @@ namespace SmartPrint
                 DateTime sysdate = DateTime.Now;
                 oCmd.CommandText = "select MODDEL_ORD,Sys_Date from POS_Config";
                 oCmd.Connection = global.conn;
-                oDataReader = oCmd.ExecuteReader();
+                using (oDataReader = oCmd.ExecuteReader())
                 if (oDataReader.Read())
                 {
                     // sys_Date is read here without the empty check applied to MODDEL_ORD, so a
-                    // NULL Sys_Date makes Convert.ToDateTime throw into the outer catch.
+                    // NULL Sys_Date makes Convert.ToDateTime throw into the outer catch, after the
+                    // reader is closed.
                     sysdate = Convert.ToDateTime(oDataReader["sys_Date"]);
                     if (oDataReader["MODDEL_ORD"].ToString() != "")
                         MODDEL_ORD = Convert.ToBoolean(oDataReader["MODDEL_ORD"]);
@@ -434,8 +437,10 @@ namespace SmartPrint
                         itemCost.Add(findItemKitchen(itemRow["ItemID"].ToString()));
 
                         // Line discount = qty × rate × Item_DISC / 100. For example, 2 × 150 × 10
-                        // / 100 = 30. totalDiscount is printed only by KitchenFormat12.
-                        totalDiscount += Convert.ToDouble(itemRow["Item_Qty"].ToString()) * Convert.ToDouble(itemRow["Item_Rate"].ToString()) * Convert.ToDouble(itemRow["Item_DISC"].ToString()) / 100;
+                        // / 100 = 30. It is printed only by KitchenFormat12, on its kitchen's ticket.
+                        double[] kitchenTotal = (double[])kitchenTotals[itemCost[itemCost.Count - 1]] ?? new double[taxcount + 1];
+                        kitchenTotals[itemCost[itemCost.Count - 1]] = kitchenTotal;
+                        kitchenTotal[0] += Convert.ToDouble(itemRow["Item_Qty"].ToString()) * Convert.ToDouble(itemRow["Item_Rate"].ToString()) * Convert.ToDouble(itemRow["Item_DISC"].ToString()) / 100;
 
                         // CalculateTax gets the gross amount (qty × rate) and the discount amount
                         // for the line. It returns tax parts separated by char 2; each part splits
@@ -463,6 +468,7 @@ namespace SmartPrint
                                         // happens at every add, not once at the end.
                                         m_strTax[k1, 1] = (Convert.ToDouble(m_strTax[k1, 1]) + Convert.ToDouble(strSubTax[1])).ToString("0.00");
                                         m_strTax[k1, 2] = (Convert.ToDouble(m_strTax[k1, 2]) + Convert.ToDouble(strSubTax[2])).ToString("0.00");
+                                        kitchenTotal[k1 + 1] += Convert.ToDouble(strSubTax[1]);
                                     }
                                 }
                             }
@@ -557,9 +563,8 @@ namespace SmartPrint
                                 if (pModset.Tables[0].Rows.Count > 0)
                                 {
                                     // When several snapshot rows match one ItemID, each row is
-                                    // applied to the same index in turn. After a removal, count
-                                    // has already moved back, so later rows in this loop act on
-                                    // the previous line.
+                                    // applied to the same index in turn, until one removes the
+                                    // line.
                                     foreach (DataRow oModRow in pModset.Tables[0].Rows)
                                     {
                                         // Same quantity means nothing changed, so the line is
@@ -580,6 +585,7 @@ namespace SmartPrint
                                             // the same index, which now holds the next line.
                                             count--;
                                             length--;
+                                            break;
                                         }
                                         else if (Convert.ToDouble(oModRow["Item_Qty"]) > Convert.ToDouble(itemqty[count]))
                                         {
@@ -684,9 +690,9 @@ namespace SmartPrint
                 }
                 else if (format == 12)
                 {
-                    // Only this layout receives the tax table and the order-level discount, so it
-                    // can print totals.
-                    KitchenFormat12(posName, OrderNo, orderDate, time, UID, itemname, itemcode, itemrate, itemqty, ShowFlag, STW, posType, tbl, itemCost, OrderFlag, remark, itemRemarks, Comp_Guest, printnoafter, printnobefore, itemvariants, m_strTax, totalDiscount);
+                    // Only this layout receives the tax table and each kitchen's discount and taxes,
+                    // so it can print totals.
+                    KitchenFormat12(posName, OrderNo, orderDate, time, UID, itemname, itemcode, itemrate, itemqty, ShowFlag, STW, posType, tbl, itemCost, OrderFlag, remark, itemRemarks, Comp_Guest, printnoafter, printnobefore, itemvariants, m_strTax, kitchenTotals);
                 }
                 else
                 {
@@ -770,15 +776,21 @@ namespace SmartPrint
                     }
                     else
                     {
-                        // Throwing here skips FreeCoTaskMem, EndDocPrinter and ClosePrinter below.
-                        throw new Win32Exception();
+                        // The error is taken before the buffer, document and printer are released.
+                        Win32Exception error = new Win32Exception();
+                        Marshal.FreeCoTaskMem(unmanagedPointer);
+                        NativeMethodss.EndDocPrinter(hPrinter);
+                        NativeMethodss.ClosePrinter(hPrinter);
+                        throw error;
                     }
                     Marshal.FreeCoTaskMem(unmanagedPointer);
                     NativeMethodss.EndDocPrinter(hPrinter);
                 }
                 else
                 {
-                    throw new Win32Exception();
+                    Win32Exception error = new Win32Exception();
+                    NativeMethodss.ClosePrinter(hPrinter);
+                    throw error;
                 }
                 NativeMethodss.ClosePrinter(hPrinter);
             }
@@ -931,9 +943,9 @@ namespace SmartPrint
                             orderr += "\n";
                         }
                         orderr += Convert.ToChar(27).ToString() + "i";
-                        // BinaryWriter.Write(string) writes a length prefix before the UTF-8 text,
-                        // so the first bytes the printer receives are that length.
-                        oWriter.Write(orderr);
+                        // Written as chars, so only the UTF-8 text goes to the printer, with no
+                        // length prefix.
+                        oWriter.Write(orderr.ToCharArray());
                         // These two bytes follow the ticket text. They are written as chars, so
                         // each encodes as one byte.
                         oWriter.Write((char)66);
@@ -961,8 +973,9 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                // Any failure, including a spooler error on one printer, stops the remaining
-                // kitchens. The result is false, and the caller ignores it.
+                // Any failure, including a spooler error on one printer, is logged and stops the
+                // remaining kitchens. The result is false, and the caller ignores it.
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -1070,7 +1083,7 @@ namespace SmartPrint
                             orderr += "\n";
                         }
                         orderr += Convert.ToChar(27).ToString() + "i";
-                        oWriter.Write(orderr);
+                        oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
                         oWriter.Flush();
@@ -1092,6 +1105,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -1103,7 +1117,7 @@ namespace SmartPrint
         private bool KitchenFormat12(string posName, string OrderNo, string dt, string time, string uid, ArrayList itemcode,
             ArrayList itemname, ArrayList itemRate, ArrayList itemqty, bool ShowFlag, string Steward, string postype,
             string tbl, ArrayList itemKit, string OrderFlag, string orderRemark, ArrayList itemremark, string comptype,
-            int lineafter, int linebefore, ArrayList itemvariants, string[,] m_strtax,double discount)
+            int lineafter, int linebefore, ArrayList itemvariants, string[,] m_strtax, Hashtable kitchenTotals)
         {
             try
             {
@@ -1200,22 +1214,23 @@ namespace SmartPrint
                         }
                         orderr += "------------------------------------------\n";
                         orderr += "Sub Total:" + total.ToString("0.00").PadLeft(30) + "\n";
-                        // The discount is the whole order's discount, not this kitchen's share.
-                        // With several kitchens, it is subtracted on every ticket.
-                        if (discount != 0)
+                        // The discount and taxes are those of this kitchen's lines; a kitchen with only
+                        // removed lines has none.
+                        double[] kitchenTotal = (double[])kitchenTotals[kit] ?? new double[taxcount + 1];
+                        if (kitchenTotal[0] != 0)
                         {
-                            orderr += "Discount: " + discount.ToString("0.00").PadLeft(30) + "\n";
-                            total -= discount;
+                            orderr += "Discount: " + kitchenTotal[0].ToString("0.00").PadLeft(30) + "\n";
+                            total -= kitchenTotal[0];
                         }
-                        // Taxes are also order-wide totals from PrintOrder. Example: a subtotal of
-                        // 300.00, discount 30.00 and one tax of 13.50 give a gross of 283.50.
+                        // Example: a subtotal of 300.00, discount 30.00 and one tax of 13.50 give a
+                        // gross of 283.50.
                         for (int i = 0; i <= taxcount - 1; i++)
                         {
-                            // Taxes with a zero first amount are not printed and add nothing.
-                            if (Convert.ToDouble(m_strtax[i, 1]) != 0)
+                            // Taxes with a zero amount are not printed and add nothing.
+                            if (kitchenTotal[i + 1] != 0)
                             {
-                                total += Convert.ToDouble(m_strtax[i, 1]);
-                                orderr += m_strtax[i, 0].ToString().PadRight(30) + Convert.ToDouble(m_strtax[i, 1]).ToString("0.00").PadLeft(10) + "\n";
+                                total += kitchenTotal[i + 1];
+                                orderr += m_strtax[i, 0].ToString().PadRight(30) + kitchenTotal[i + 1].ToString("0.00").PadLeft(10) + "\n";
                             }
                         }
                         orderr += "Gross Amount:".PadRight(20) + total.ToString("0.00").PadLeft(20) + "\n";
@@ -1225,7 +1240,7 @@ namespace SmartPrint
                             orderr += "\n";
                         }
                         orderr += Convert.ToChar(27).ToString() + "i";
-                        oWriter.Write(orderr);
+                        oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
                         oWriter.Flush();
@@ -1247,6 +1262,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -1351,7 +1367,7 @@ namespace SmartPrint
                             orderr += "\n";
                         }
                         orderr += Convert.ToChar(27).ToString() + "i";
-                        oWriter.Write(orderr);
+                        oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
                         oWriter.Flush();
@@ -1373,6 +1389,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -1461,7 +1478,7 @@ namespace SmartPrint
                         orderr += "\n";
                     }
                     orderr += Convert.ToChar(27).ToString() + "i";
-                    oWriter.Write(orderr);
+                    oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
                     oWriter.Flush();
@@ -1483,6 +1500,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -1606,7 +1624,7 @@ namespace SmartPrint
                             orderr += "\n";
                         }
                         orderr += Convert.ToChar(27).ToString() + "i";
-                        oWriter.Write(orderr);
+                        oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
                         oWriter.Flush();
@@ -1628,6 +1646,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -1731,7 +1750,7 @@ namespace SmartPrint
                         orderr += "\n";
                     }
                     orderr += Convert.ToChar(27).ToString() + "i";
-                    oWriter.Write(orderr);
+                    oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
                     oWriter.Flush();
@@ -1751,6 +1770,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -1845,7 +1865,7 @@ namespace SmartPrint
                             orderr += "\n";
                         }
                         orderr += Convert.ToChar(27).ToString() + "i";
-                        oWriter.Write(orderr);
+                        oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
                         oWriter.Flush();
@@ -1867,6 +1887,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -1939,7 +1960,7 @@ namespace SmartPrint
                         orderr += "\n";
                     }
                     orderr += Convert.ToChar(27).ToString() + "i";
-                    oWriter.Write(orderr);
+                    oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
                     oWriter.Flush();
@@ -1959,6 +1980,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -1983,10 +2005,9 @@ namespace SmartPrint
                     oWriter.Write((char)24);
                     orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
                     orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
-                    // The blank lines before the slip use lineafter, which the caller passes as
-                    // Order_After. With the call argument order, linebefore receives Order_Before
-                    // but is not used here.
-                    for (int y = 0; y <= lineafter; y++)
+                    // The blank lines before the slip use linebefore, which the caller passes as
+                    // Order_Before.
+                    for (int y = 0; y <= linebefore; y++)
                     {
                         orderr += "\n";
                     }
@@ -2033,7 +2054,7 @@ namespace SmartPrint
                         orderr += "\n";
                     }
                     orderr += Convert.ToChar(27).ToString() + "i";
-                    oWriter.Write(orderr);
+                    oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
                     oWriter.Flush();
@@ -2053,6 +2074,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -2152,7 +2174,7 @@ namespace SmartPrint
                             orderr += "\n";
                         }
                         orderr += Convert.ToChar(27).ToString() + "i";
-                        oWriter.Write(orderr);
+                        oWriter.Write(orderr.ToCharArray());
                     }
                     if (!ShowFlag)
                     {
@@ -2171,6 +2193,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -2257,7 +2280,7 @@ namespace SmartPrint
                             orderr += "\n";
                         }
                         orderr += Convert.ToChar(27).ToString() + "i";
-                        oWriter.Write(orderr);
+                        oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
                         oWriter.Flush();
@@ -2265,9 +2288,8 @@ namespace SmartPrint
                     if (!ShowFlag)
                     {
                         // The printer row must match the table, the POS found by its description,
-                        // and this machine. The kitchen ID is compared with the printer row's ID
-                        // column, not with KIT_CODE.
-                        SqlDataAdapter oPrinterAdap = new SqlDataAdapter("select * from POS_Printer where Flag='T' and Tbl=@tbl and POSID=(Select POSID from POS_Pos_mst where pos_desc=@posname) and ID=@kitcode and MachineName=@machine", global.conn);
+                        // the kitchen and this machine.
+                        SqlDataAdapter oPrinterAdap = new SqlDataAdapter("select * from POS_Printer where Flag='T' and Tbl=@tbl and POSID=(Select POSID from POS_Pos_mst where pos_desc=@posname) and KIT_CODE=@kitcode and MachineName=@machine", global.conn);
                         oPrinterAdap.SelectCommand.Parameters.AddWithValue("@tbl", tbl ?? "");
                         oPrinterAdap.SelectCommand.Parameters.AddWithValue("@posname", posName ?? "");
                         oPrinterAdap.SelectCommand.Parameters.AddWithValue("@kitcode", findkitcode(kit));
@@ -2284,6 +2306,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -2387,7 +2410,7 @@ namespace SmartPrint
                             orderr += "\n";
                         }
                         orderr += Convert.ToChar(27).ToString() + "i";
-                        oWriter.Write(orderr);
+                        oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
                         oWriter.Flush();
@@ -2409,6 +2432,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -2498,7 +2522,7 @@ namespace SmartPrint
                             orderr += "\n";
                         }
                         orderr += Convert.ToChar(27).ToString() + "i";
-                        oWriter.Write(orderr);
+                        oWriter.Write(orderr.ToCharArray());
                     }
                     if (!ShowFlag)
                     {
@@ -2517,6 +2541,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -2598,7 +2623,7 @@ namespace SmartPrint
                             orderr += "\n";
                         }
                         orderr += Convert.ToChar(27).ToString() + "i";
-                        oWriter.Write(orderr);
+                        oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
                         oWriter.Flush();
@@ -2638,6 +2663,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -2693,7 +2719,7 @@ namespace SmartPrint
                     orderr += "\n";
                     orderr += "\n";
                     orderr += Convert.ToChar(27).ToString() + "i";
-                    oWriter.Write(orderr);
+                    oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
                     oWriter.Flush();
@@ -2713,6 +2739,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -2785,7 +2812,7 @@ namespace SmartPrint
                         orderr += "\n";
                     }
                     orderr += Convert.ToChar(27).ToString() + "i";
-                    oWriter.Write(orderr);
+                    oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
                     oWriter.Flush();
@@ -2805,6 +2832,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -2878,7 +2906,7 @@ namespace SmartPrint
                         orderr += "\n";
                     }
                     orderr += Convert.ToChar(27).ToString() + "i";
-                    oWriter.Write(orderr);
+                    oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
                     oWriter.Flush();
@@ -2898,6 +2926,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }
@@ -2974,7 +3003,7 @@ namespace SmartPrint
                         orderr += "\n";
                     }
                     orderr += Convert.ToChar(27).ToString() + "i";
-                    oWriter.Write(orderr);
+                    oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
                     oWriter.Flush();
@@ -2994,6 +3023,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
+                global.writelog(ex.Message.ToString());
                 return false;
             }
         }

@@ -71,6 +71,7 @@ namespace SmartPrint
         }
         static void checkconnection()
         {
+        retry:
             try
             {
                 @global.apppath = Assembly.GetExecutingAssembly().Location;
@@ -121,9 +122,9 @@ namespace SmartPrint
             {
                 System.Threading.Thread.Sleep(3000);
                 @global.writelog(ex.Message.ToString());
-                // On any failure this waits three seconds and calls itself again, so it never
-                // returns until a connection opens.
-                checkconnection();
+                // On any failure this waits three seconds and tries again, so it never returns
+                // until a connection opens.
+                goto retry;
             }
         }
 

@@ -54,9 +54,11 @@ namespace SmartPrint
                 if (! Directory.Exists(logdir))
                     Directory.CreateDirectory(logdir);
                 // The log uses one file per day, named by ddMMyyyy, and each call appends to it.
-                StreamWriter w = new StreamWriter(logdir + "/SmartPrint" + DateTime.Now.ToString("ddMMyyyy") + ".txt", true);
-                w.WriteLine(DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss") + " " + msg);
-                w.Close();
+                using (StreamWriter w = new StreamWriter(logdir + "/SmartPrint" + DateTime.Now.ToString("ddMMyyyy") + ".txt", true))
+                {
+                    w.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " " + msg);
+                    w.Close();
+                }
             }
             catch (Exception)
             {
