@@ -1111,8 +1111,8 @@ namespace SmartPrint
         }
 
         /// <summary>
-        /// Kitchen ticket with amounts. Each kitchen's section shows a subtotal, the order-level
-        /// discount, every non-zero tax and a gross amount.
+        /// Kitchen ticket with amounts. Each kitchen's section shows a subtotal, that kitchen's
+        /// discount, its every non-zero tax and a gross amount.
         /// </summary>
         private bool KitchenFormat12(string posName, string OrderNo, string dt, string time, string uid, ArrayList itemcode,
             ArrayList itemname, ArrayList itemRate, ArrayList itemqty, bool ShowFlag, string Steward, string postype,
