@@ -463,11 +463,6 @@ namespace SmartPrint
                                 {
                                     if (strSubTax[0].ToString() == m_strTax[k1, 0])
                                     {
-                                        // Running totals are stored back with two decimals. For
-                                        // example, "12.50" + 3.755 becomes "16.26", so rounding
-                                        // happens at every add, not once at the end.
-                                        m_strTax[k1, 1] = (Convert.ToDouble(m_strTax[k1, 1]) + Convert.ToDouble(strSubTax[1])).ToString("0.00");
-                                        m_strTax[k1, 2] = (Convert.ToDouble(m_strTax[k1, 2]) + Convert.ToDouble(strSubTax[2])).ToString("0.00");
                                         kitchenTotal[k1 + 1] += Convert.ToDouble(strSubTax[1]);
                                     }
                                 }
