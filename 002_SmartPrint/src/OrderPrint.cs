@@ -745,7 +745,7 @@ namespace SmartPrint
         /// </summary>
         internal static void Print(string printerName, byte[] document)
         {
-            NativeMethodss.DOC_INFO_1 docInfo = new NativeMethodss.DOC_INFO_1();
+            NativeMethods.DOC_INFO_1 docInfo = new NativeMethods.DOC_INFO_1();
             docInfo.pDataType = "RAW";
             docInfo.pDocName = "POS PRINT";
 
@@ -753,9 +753,9 @@ namespace SmartPrint
             IntPtr hPrinter = new IntPtr(0);
             // OpenPrinter fails, and a Win32Exception is thrown, when the queue name does not
             // match an installed printer on this machine.
-            if (NativeMethodss.OpenPrinter(printerName.Normalize(), out hPrinter, IntPtr.Zero))
+            if (NativeMethods.OpenPrinter(printerName.Normalize(), out hPrinter, IntPtr.Zero))
             {
-                if (NativeMethodss.StartDocPrinter(hPrinter, 1, docInfo))
+                if (NativeMethods.StartDocPrinter(hPrinter, 1, docInfo))
                 {
                     int bytesWritten;
                     byte[] bytes = document;
@@ -763,31 +763,31 @@ namespace SmartPrint
                     // pointer. The buffer must stay alive until WritePrinter returns.
                     IntPtr unmanagedPointer = Marshal.AllocCoTaskMem(bytes.Length);
                     Marshal.Copy(bytes, 0, unmanagedPointer, bytes.Length);
-                    if (NativeMethodss.StartPagePrinter(hPrinter))
+                    if (NativeMethods.StartPagePrinter(hPrinter))
                     {
                         // bytesWritten is not checked, so a short write is not reported.
-                        NativeMethodss.WritePrinter(hPrinter, unmanagedPointer, bytes.Length, out bytesWritten);
-                        NativeMethodss.EndPagePrinter(hPrinter);
+                        NativeMethods.WritePrinter(hPrinter, unmanagedPointer, bytes.Length, out bytesWritten);
+                        NativeMethods.EndPagePrinter(hPrinter);
                     }
                     else
                     {
                         // The error is taken before the buffer, document and printer are released.
                         Win32Exception error = new Win32Exception();
                         Marshal.FreeCoTaskMem(unmanagedPointer);
-                        NativeMethodss.EndDocPrinter(hPrinter);
-                        NativeMethodss.ClosePrinter(hPrinter);
+                        NativeMethods.EndDocPrinter(hPrinter);
+                        NativeMethods.ClosePrinter(hPrinter);
                         throw error;
                     }
                     Marshal.FreeCoTaskMem(unmanagedPointer);
-                    NativeMethodss.EndDocPrinter(hPrinter);
+                    NativeMethods.EndDocPrinter(hPrinter);
                 }
                 else
                 {
                     Win32Exception error = new Win32Exception();
-                    NativeMethodss.ClosePrinter(hPrinter);
+                    NativeMethods.ClosePrinter(hPrinter);
                     throw error;
                 }
-                NativeMethodss.ClosePrinter(hPrinter);
+                NativeMethods.ClosePrinter(hPrinter);
             }
             else
             {

@@ -1,4 +1,4 @@
-/* Windows stand-in for Mono: the winspool calls of NativeMethodss and the user32/kernel32 calls of
+/* Windows stand-in for Mono: the winspool calls of NativeMethods and the user32/kernel32 calls of
  * Program.Main. A printer is installed when a folder of its name exists under the spool folder
  * (environment PRINTER_SPOOL, default /tmp/pos-spool); each document is written there as one file of
  * the raw bytes. Built as libwinspool.Drv.so and libuser32.so (and preloaded for GetConsoleWindow). */

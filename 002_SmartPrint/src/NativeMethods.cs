@@ -6,7 +6,7 @@ namespace SmartPrint
     /// <summary>
     /// The winspool calls OrderPrint.Print uses to send raw bytes to a printer queue.
     /// </summary>
-    internal static class NativeMethodss
+    internal static class NativeMethods
     {
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
         public class DOC_INFO_1
