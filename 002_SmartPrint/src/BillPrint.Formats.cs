@@ -38,7 +38,7 @@ namespace SmartPrint
                     if (!ShowFlag)
                         if (ShowFlag == false)
                         {
-                            stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString()); //to initialize printer
+                            stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString()); //to initialize printer
                         }
 
                     // The loop bound is inclusive, so it always feeds one line more than
@@ -48,7 +48,7 @@ namespace SmartPrint
                         stringToPrint = stringToPrint + '\n';
                     }
                     //Center text:
-                    stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString());
+                    stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString());
                     // RenderLogo writes to bw straight away, but the text built so far is only
                     // written later. So the logo bytes come before the init and centring codes in
                     // the output stream.
@@ -65,11 +65,11 @@ namespace SmartPrint
                     if (ShowFlag)
                         stringToPrint = stringToPrint + global.CompName + '\n';
                     else
-                        stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + global.CompName + '\n');
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + global.CompName + '\n');
                     if (ShowFlag)
                         stringToPrint = stringToPrint + Header + '\n';
                     else
-                        stringToPrint = stringToPrint + Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + Header + '\n';
+                        stringToPrint = stringToPrint + AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + Header + '\n';
                     stringToPrint = stringToPrint + "Bill No : " + BillNo.PadRight(12) +"Cashier : " +uid.PadRight(10)+"\n";
                     stringToPrint = stringToPrint + ("Date    : " + dt.ToString("dd/MM/yyyy") + "  Time    : " + time.PadRight(10) + '\n');
                     // Only postype "0" (table) and "3" (room) get a seating line; any other type
@@ -103,7 +103,7 @@ namespace SmartPrint
                     if (ShowFlag)
                         stringToPrint = stringToPrint + ("------------------------------------------" + '\n');
                     else
-                        stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + "!" + Convert.ToChar(0).ToString() + "------------------------------------------" + '\n');
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(0).ToString() + "------------------------------------------" + '\n');
                     //Print detail of body
                     for (int iLoop = 0; iLoop <= itemname.Count - 1; iLoop++)
                     {
@@ -135,7 +135,7 @@ namespace SmartPrint
                     if (ShowFlag)
                         stringToPrint = stringToPrint + ("Sub Total           " + totalqty.ToString("0").PadLeft(3) + total.ToString("0.00").PadLeft(19) + '\n');
                     else
-                        stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + "!"+Convert.ToChar(8).ToString()+"Sub Total           " + totalqty.ToString("0").PadLeft(3) + total.ToString("0.00").PadLeft(19) + '\n');
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!"+Convert.ToChar(8).ToString()+"Sub Total           " + totalqty.ToString("0").PadLeft(3) + total.ToString("0.00").PadLeft(19) + '\n');
                     string temp = "";
                     for (int i = 0; i <= strdiscount.Count - 1; i++)
                     {
@@ -168,11 +168,11 @@ namespace SmartPrint
                     if (ShowFlag)
                         stringToPrint = stringToPrint + (("Gross Amount".PadRight(32)) + billamt.ToString("0.00").PadLeft(10) + '\n');
                     else
-                        stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + "!" + Convert.ToChar(32).ToString() +"Gross Amount".PadRight(12)+ billamt.ToString("0.00").PadLeft(9)  + '\n');
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(32).ToString() +"Gross Amount".PadRight(12)+ billamt.ToString("0.00").PadLeft(9)  + '\n');
                     if (ShowFlag)
                         stringToPrint = stringToPrint + ("------------------------------------------" + '\n');
                     else
-                        stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + "!" + Convert.ToChar(0).ToString() + "------------------------------------------" + '\n');
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(0).ToString() + "------------------------------------------" + '\n');
                     // A zero total means no "Total of Bills" line. Any other value, including a
                     // negative one, is printed.
                     if (totalbillamount == 0)
@@ -183,7 +183,7 @@ namespace SmartPrint
                         if (ShowFlag)
                             stringToPrint = stringToPrint + "Total of Bills".PadRight(30) + totalbillamount.ToString("0.00").PadLeft(10) + '\n';
                         else
-                            stringToPrint = stringToPrint + Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Total of Bills".PadRight(30) + totalbillamount.ToString("0.00").PadLeft(10) + '\n';
+                            stringToPrint = stringToPrint + AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Total of Bills".PadRight(30) + totalbillamount.ToString("0.00").PadLeft(10) + '\n';
                     }
                     // The dash rule after the payment lines appears only if at least one payment
                     // line was printed.
@@ -280,7 +280,7 @@ namespace SmartPrint
                     if (ShowFlag)
                         stringToPrint = stringToPrint + (Footer + '\n');
                     else
-                        stringToPrint = stringToPrint + Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + Footer + '\n';
+                        stringToPrint = stringToPrint + AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + Footer + '\n';
 
                     mystr = stringToPrint;
                     // The text built so far is written in one piece, after the logo bytes and
@@ -337,7 +337,7 @@ namespace SmartPrint
                         stringToPrint = stringToPrint + '\n';
                     }
                     if(!ShowFlag)
-                        stringToPrint = stringToPrint + Convert.ToChar(27).ToString() + "i";
+                        stringToPrint = stringToPrint + AsciiControlChars.Escape.ToString() + "i";
                     bw.Write(stringToPrint.ToCharArray());
                     bw.Flush();
                 }
@@ -387,7 +387,7 @@ namespace SmartPrint
                     if (!ShowFlag)
                         if (ShowFlag == false)
                         {
-                            stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString()); //to initialize printer
+                            stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString()); //to initialize printer
                         }
                     // Inclusive bound: billBefore + 1 line feeds.
                     for (int i = 0; i <= billBefore; i++)
@@ -395,7 +395,7 @@ namespace SmartPrint
                         stringToPrint = stringToPrint + '\n';
                     }
                     //Center text:
-                    stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString());
+                    stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString());
                     RenderLogo(bw);
                     if (billstatus == "Q")
                     {
@@ -409,11 +409,11 @@ namespace SmartPrint
                     if (ShowFlag)
                         stringToPrint = stringToPrint + global.CompName + '\n';
                     else
-                        stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + global.CompName + '\n');
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + global.CompName + '\n');
                     if (ShowFlag)
                         stringToPrint = stringToPrint + Header + '\n';
                     else
-                        stringToPrint = stringToPrint + Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + Header + '\n';
+                        stringToPrint = stringToPrint + AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + Header + '\n';
                     stringToPrint = stringToPrint + "Bill No : " + BillNo.PadRight(12) +"Cashier : " +uid.PadRight(10)+"\n";
                     stringToPrint = stringToPrint + ("Date    : " + dt.ToString("dd/MM/yyyy") + "  Time    : " +  time.PadRight(10) + '\n');
                     if (postype == "0")
@@ -439,7 +439,7 @@ namespace SmartPrint
                     if (ShowFlag)
                         stringToPrint = stringToPrint + ("------------------------------------------" + '\n');
                     else
-                        stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + "!" + Convert.ToChar(0).ToString() + "------------------------------------------" + '\n');
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(0).ToString() + "------------------------------------------" + '\n');
                     for (int iLoop = 0; iLoop <= itemname.Count - 1; iLoop++)
                     {
                         // Same 42-column row as in format 25: a 20-character name, then quantity,
@@ -459,7 +459,7 @@ namespace SmartPrint
                     if (ShowFlag)
                         stringToPrint = stringToPrint + ("Sub Total                       " + total.ToString("0.00").PadLeft(10) + '\n');
                     else
-                        stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + "!"+Convert.ToChar(8).ToString()+"Sub Total                       " + total.ToString("0.00").PadLeft(10) + '\n');
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!"+Convert.ToChar(8).ToString()+"Sub Total                       " + total.ToString("0.00").PadLeft(10) + '\n');
 
                     //Print footer
                     string temp = "";
@@ -484,11 +484,11 @@ namespace SmartPrint
                     if (ShowFlag)
                         stringToPrint = stringToPrint + (("Gross Amount".PadRight(32)) + billamt.ToString("0.00").PadLeft(10) + '\n');
                     else
-                        stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + "!" + Convert.ToChar(32).ToString() +"Gross Amount".PadRight(12)+ billamt.ToString("0.00").PadLeft(9)  + '\n');
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(32).ToString() +"Gross Amount".PadRight(12)+ billamt.ToString("0.00").PadLeft(9)  + '\n');
                     if (ShowFlag)
                         stringToPrint = stringToPrint + ("------------------------------------------" + '\n');
                     else
-                        stringToPrint = stringToPrint + (Convert.ToChar(27).ToString() + "!" + Convert.ToChar(0).ToString() + "------------------------------------------" + '\n');
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(0).ToString() + "------------------------------------------" + '\n');
 
                     if (totalbillamount == 0)
                     {
@@ -498,7 +498,7 @@ namespace SmartPrint
                         if (ShowFlag)
                             stringToPrint = stringToPrint + "Total of Bills".PadRight(30) + totalbillamount.ToString("0.00").PadLeft(10) + '\n';
                         else
-                            stringToPrint = stringToPrint + Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Total of Bills".PadRight(30) + totalbillamount.ToString("0.00").PadLeft(10) + '\n';
+                            stringToPrint = stringToPrint + AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Total of Bills".PadRight(30) + totalbillamount.ToString("0.00").PadLeft(10) + '\n';
                     }
                     // Paid and Return lines appear only for a non-zero tender on a bill with no
                     // card number. Return is tender − billamt, so tender 500 on a 432.50 bill
@@ -565,7 +565,7 @@ namespace SmartPrint
                     if (ShowFlag)
                         stringToPrint = stringToPrint + (Footer + '\n');
                     else
-                        stringToPrint = stringToPrint + Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + Footer + '\n';
+                        stringToPrint = stringToPrint + AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + Footer + '\n';
 
                     mystr = stringToPrint;
                     bw.Write(stringToPrint.ToCharArray());
@@ -613,7 +613,7 @@ namespace SmartPrint
                         stringToPrint = stringToPrint + '\n';
                     }
                     if (!ShowFlag)
-                        stringToPrint = stringToPrint + Convert.ToChar(27).ToString() + "i";
+                        stringToPrint = stringToPrint + AsciiControlChars.Escape.ToString() + "i";
                     bw.Write(stringToPrint.ToCharArray());
                     bw.Flush();
                 }

@@ -850,9 +850,9 @@ namespace SmartPrint
                     using (BinaryWriter oWriter = new BinaryWriter(oMemory))
                     {
                         // ESC @ resets the printer to its defaults before any layout commands.
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
                         // ESC a 1 centres the lines that follow.
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                         // The loop runs linebefore + 1 times, so 0 still feeds one blank line.
                         for (int y = 0; y <= linebefore; y++)
                         {
@@ -862,31 +862,31 @@ namespace SmartPrint
                         {
                             // ESC ! 16 selects double-height text for the banner. ESC ! 8 further
                             // down switches back to emphasized normal-size text.
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
                         }
                         if (OrderFlag == "M")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
                         }
                         if (OrderFlag == "R")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
                         }
                         if (OrderFlag == "O")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
                         }
                         // The outlet line uses ESC ! 8, so it prints at normal height.
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Outlet : " + posName + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Outlet : " + posName + "\n";
                         // The department line has no mode command of its own, so it inherits the
                         // mode set on the outlet line.
                         orderr += "Department : " + kit + "\n";
                         // POS types 0 and 8 print a table number; type 3 prints a room number.
                         if (postype == "0" || postype == "8")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
                         if (postype == "3")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No             Date          Time     \n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No             Date          Time     \n";
                         // Fixed widths of 19 + 14 + 9 give 42 columns, matching the 42-dash rules.
                         orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                         // The server name is added for types 0 and 3.
@@ -895,11 +895,11 @@ namespace SmartPrint
                         else
                             orderr += "User ID  : " + uid.PadRight(12) + "\n";
                         if (orderRemark != "")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
                         if (comptype !="") 
                             orderr += "NC Guest: " + comptype + "\n";
 
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
                         orderr += "Qty  Item Name                          \n";
                         orderr += "------------------------------------------\n";
                         // Lines are filtered by index: itemKit[j] must be the kitchen for
@@ -937,7 +937,7 @@ namespace SmartPrint
                         {
                             orderr += "\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "i";
+                        orderr += AsciiControlChars.Escape.ToString() + "i";
                         // Written as chars, so only the UTF-8 text goes to the printer, with no
                         // length prefix.
                         oWriter.Write(orderr.ToCharArray());
@@ -1002,48 +1002,48 @@ namespace SmartPrint
                     MemoryStream oMemory = new MemoryStream();
                     using (BinaryWriter oWriter = new BinaryWriter(oMemory))
                     {
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                         for (int y = 0; y <= linebefore; y++)
                         {
                             orderr += "\n";
                         }
                         if (OrderFlag == "C")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
                         }
                         if (OrderFlag == "M")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
                         }
                         if (OrderFlag == "R")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
                         }
                         if (OrderFlag == "O")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
                         }
                         // Here the outlet prints double-height and the department line switches
                         // back to ESC ! 8.
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Department : " + kit + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Department : " + kit + "\n";
                         orderr += "------------------------------------------\n";
                         if (postype == "0" || postype == "8")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(32).ToString() + "Table : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(32).ToString() + "Table : " + tbl + "\n";
                         if (postype == "3")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(32).ToString() + "Room : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(32).ToString() + "Room : " + tbl + "\n";
                         orderr += "------------------------------------------\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No             Date          Time     \n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No             Date          Time     \n";
                         orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                         if (postype == "0" || postype == "3")
                             orderr += "UID: " + uid.PadRight(12) + "Pax: " + pax.PadRight(3) + "Stw: " + Steward.PadRight(10) + "\n";
                         else
                             orderr += "User ID  : " + uid.PadRight(12) + "\n";
                         if (orderRemark != "")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
                         if (comptype != "") orderr += "NC Guest: " + comptype + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
                         orderr += "Qty  Item Name                          \n";
                         orderr += "------------------------------------------\n";
                         for (int j = 0; j <= itemname.Count - 1; j++)
@@ -1072,12 +1072,12 @@ namespace SmartPrint
                                 }
                             }
                         }
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
                         for (int p = 0; p <= lineafter; p++)
                         {
                             orderr += "\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "i";
+                        orderr += AsciiControlChars.Escape.ToString() + "i";
                         oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
@@ -1132,47 +1132,47 @@ namespace SmartPrint
                     MemoryStream oMemory = new MemoryStream();
                     using (BinaryWriter oWriter = new BinaryWriter(oMemory))
                     {
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                         for (int y = 0; y <= linebefore; y++)
                         {
                             orderr += "\n";
                         }
                         if (OrderFlag == "C")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
                         }
                         if (OrderFlag == "M")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
                         }
                         if (OrderFlag == "R")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
                         }
                         if (OrderFlag == "O")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
                         orderr += "Department : " + kit + "\n";
                         orderr += "------------------------------------------\n";
                         if (postype == "0" || postype == "8")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(32).ToString() + "Table : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(32).ToString() + "Table : " + tbl + "\n";
                         if (postype == "3")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(32).ToString() + "Room : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(32).ToString() + "Room : " + tbl + "\n";
                         orderr += "------------------------------------------\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "KOT No             Date          Time     \n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "KOT No             Date          Time     \n";
                         orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                         if (postype == "0" || postype == "3")
                             orderr += "User ID  : " + uid.PadRight(12) + "Server : " + Steward.PadRight(10) + "\n";
                         else
                             orderr += "User ID  : " + uid.PadRight(12) + "\n";
                         if (orderRemark != "")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
 
                         if (comptype != "") orderr += "NC Guest: " + comptype + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "------------------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "------------------------------------------\n";
                         orderr += "Qty  Item Name                    Amount\n";
                         orderr += "------------------------------------------\n";
                         double total = 0;
@@ -1234,7 +1234,7 @@ namespace SmartPrint
                         {
                             orderr += "\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "i";
+                        orderr += AsciiControlChars.Escape.ToString() + "i";
                         oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
@@ -1289,53 +1289,53 @@ namespace SmartPrint
                     MemoryStream oMemory = new MemoryStream();
                     using (BinaryWriter oWriter = new BinaryWriter(oMemory))
                     {
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                         for (int y = 0; y <= linebefore; y++)
                         {
                             orderr += "\n";
                         }
                         if (OrderFlag == "C")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
                         }
                         if (OrderFlag == "M")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
                         }
                         if (OrderFlag == "R")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
                         }
                         if (OrderFlag == "O")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Outlet : " + posName + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Outlet : " + posName + "\n";
                         orderr += "Department : " + kit + "\n";
                         if (postype == "0" || postype == "8")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
                         if (postype == "3")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
                         // The guest lines are filled only when the order has a Guest row. Padding
                         // to 28 and 27 brings both lines to 40 columns.
                         if (GuestName != "")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Guest Name: " + GuestName.PadRight(28) + "\n"; 
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Guest Name: " + GuestName.PadRight(28) + "\n"; 
                         if (Phone != "")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Guest Phone: " + Phone.PadRight(27) + "\n"; 
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No             Date          Time     \n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Guest Phone: " + Phone.PadRight(27) + "\n"; 
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No             Date          Time     \n";
                         orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                         if (postype == "0" || postype == "3")
                             orderr += "User ID  : " + uid.PadRight(12) + "Server : " + Steward.PadRight(10) + "\n";
                         else
                             orderr += "User ID  : " + uid.PadRight(12) + "\n";
                         if (orderRemark != "")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
 
                         if (comptype !="") 
                             orderr += "NC Guest: " + comptype + "\n";
 
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
                         orderr += "Item Name                              Qty\n";
                         orderr += "------------------------------------------\n";
                         for (int j = 0; j <= itemname.Count - 1; j++)
@@ -1361,7 +1361,7 @@ namespace SmartPrint
                         {
                             orderr += "\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "i";
+                        orderr += AsciiControlChars.Escape.ToString() + "i";
                         oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
@@ -1412,8 +1412,8 @@ namespace SmartPrint
                     oWriter.Write((char)24);
                     // The ESC @ in the text resets the printer again, which also resets the line
                     // spacing just set.
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                     for (int y = 0; y <= linebefore; y++)
                     {
                         orderr += "\n";
@@ -1434,16 +1434,16 @@ namespace SmartPrint
                     {
                         orderr += "****************REPRINT***************\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
                     if (postype == "0" || postype == "8")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
                     if (postype == "3")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
                     if (GuestName != "")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Guest Name: " + GuestName.PadRight(28) + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Guest Name: " + GuestName.PadRight(28) + "\n";
                     if (Phone != "")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Guest Phone: " + Phone.PadRight(27) + "\n";
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No           Date          Time     \n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Guest Phone: " + Phone.PadRight(27) + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No           Date          Time     \n";
                     orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                     // On the order slip, only POS type 0 shows the server.
                     if (postype == "0")
@@ -1456,7 +1456,7 @@ namespace SmartPrint
                     if (comptype !="") 
                         orderr += "NC Guest: " + comptype + "\n";
 
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
                     orderr += "Item Name                              Qty\n";
                     orderr += "------------------------------------------\n";
                     for (int j = 0; j <= itemname.Count - 1; j++)
@@ -1472,7 +1472,7 @@ namespace SmartPrint
                     {
                         orderr += "\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "i";
+                    orderr += AsciiControlChars.Escape.ToString() + "i";
                     oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
@@ -1526,27 +1526,27 @@ namespace SmartPrint
                     MemoryStream oMemory = new MemoryStream();
                     using (BinaryWriter oWriter = new BinaryWriter(oMemory))
                     {
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                         for (int y = 0; y <= linebefore; y++)
                         {
                             orderr += "\n";
                         }
                         if (OrderFlag == "C")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
                         }
                         if (OrderFlag == "M")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
                         }
                         if (OrderFlag == "R")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
                         }
                         if (OrderFlag == "O")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
                         }
                         // The preview prints the bill-type line as plain text. When printing, it
                         // is sent in double width (ESC ! 32).
@@ -1562,27 +1562,27 @@ namespace SmartPrint
                         else
                         {
                             if (billtyp == "D")
-                                orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(32).ToString() + "DINE IN\n";
+                                orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(32).ToString() + "DINE IN\n";
                             else
-                                orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(32).ToString() + "PACKING\n";
+                                orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(32).ToString() + "PACKING\n";
                         }
                         orderr += "Department : " + kit + "\n";
                         if (postype == "0" || postype == "8")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
                         if (postype == "3")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
                         // POS types 2, 4 and 5 print the order number as a double-height token,
                         // with date and time on one line below it.
                         if (postype == "2" || postype == "4" || postype == "5")
                         {
                             orderr += "\n";
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Token No : " + OrderNo + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Token No : " + OrderNo + "\n";
                             orderr += "\n";
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Date: " + dt.PadRight(14) + "Time: " + time.PadRight(14) + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Date: " + dt.PadRight(14) + "Time: " + time.PadRight(14) + "\n";
                         }
                         else
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No             Date          Time     \n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No             Date          Time     \n";
                             orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                         }
                         if (postype == "0" || postype == "3")
@@ -1590,12 +1590,12 @@ namespace SmartPrint
                         else
                             orderr += "User ID  : " + uid.PadRight(12) + "\n";
                         if (orderRemark != "")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
 
                         if (comptype !="") 
                             orderr += "NC Guest: " + comptype + "\n";
 
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
                         orderr += "Item Name                              Qty\n";
                         orderr += "------------------------------------------\n";
                         for (int j = 0; j <= itemname.Count - 1; j++)
@@ -1618,7 +1618,7 @@ namespace SmartPrint
                         {
                             orderr += "\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "i";
+                        orderr += AsciiControlChars.Escape.ToString() + "i";
                         oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
@@ -1666,8 +1666,8 @@ namespace SmartPrint
                     oWriter.Write((char)27);
                     oWriter.Write('3');
                     oWriter.Write((char)24);
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                     for (int y = 0; y <= linebefore; y++)
                     {
                         orderr += "\n";
@@ -1698,26 +1698,26 @@ namespace SmartPrint
                     else
                     {
                         if (billtyp == "D")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(32).ToString() + "DINE IN\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(32).ToString() + "DINE IN\n";
                         else
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(32).ToString() + "PACKING\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(32).ToString() + "PACKING\n";
                     }
                     if (postype == "0" || postype == "8")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
                     if (postype == "3")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
                     if (postype == "2" || postype == "4" || postype == "5")
                     {
                         orderr += "\n";
                         // Unlike the kitchen form, this line ends without "\n". The next line adds
                         // the newline, so the token still ends its own line.
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Token No.:" + OrderNo;
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Token No.:" + OrderNo;
                         orderr += "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Date: " + dt.PadRight(14) + "Time:" + time.PadRight(15) + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Date: " + dt.PadRight(14) + "Time:" + time.PadRight(15) + "\n";
                     }
                     else
                     {
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No           Date          Time     \n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No           Date          Time     \n";
                         orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                     }
                     if (postype == "0")
@@ -1730,7 +1730,7 @@ namespace SmartPrint
                     if (comptype != "") 
                         orderr += "NC Guest: " + comptype + "\n";
 
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
                     orderr += "Item Name                              Qty\n";
                     orderr += "------------------------------------------\n";
                     for (int j = 0; j <= itemname.Count - 1; j++)
@@ -1744,7 +1744,7 @@ namespace SmartPrint
                     {
                         orderr += "\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "i";
+                    orderr += AsciiControlChars.Escape.ToString() + "i";
                     oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
@@ -1796,47 +1796,47 @@ namespace SmartPrint
                     MemoryStream oMemory = new MemoryStream();
                     using (BinaryWriter oWriter = new BinaryWriter(oMemory))
                     {
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                         for (int y = 0; y <= linebefore; y++)
                         {
                             orderr += "\n";
                         }
                         if (OrderFlag == "C")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
                         }
                         if (OrderFlag == "M")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
                         }
                         if (OrderFlag == "R")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
                         }
                         if (OrderFlag == "O")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
                         orderr += "Department : " + kit + "\n";
                         if (postype == "0" || postype == "8")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
                         if (postype == "3")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "KOT No             Date          Time     \n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "KOT No             Date          Time     \n";
                         orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                         if (postype == "0" || postype == "3")
                             orderr += "User ID  : " + uid.PadRight(12) + "Server : " + Steward.PadRight(10) + "\n";
                         else
                             orderr += "User ID  : " + uid.PadRight(12) + "\n";
                         if (orderRemark != "")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
 
                         if (comptype != "") 
                             orderr += "NC Guest: " + comptype + "\n";
 
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "------------------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "------------------------------------------\n";
                         orderr += "Item Name                              Qty\n";
                         orderr += "------------------------------------------\n";
                         for (int j = 0; j <= itemname.Count - 1; j++)
@@ -1859,7 +1859,7 @@ namespace SmartPrint
                         {
                             orderr += "\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "i";
+                        orderr += AsciiControlChars.Escape.ToString() + "i";
                         oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
@@ -1905,8 +1905,8 @@ namespace SmartPrint
                     oWriter.Write((char)27);
                     oWriter.Write('3');
                     oWriter.Write((char)24);
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                     for (int y = 0; y <= linebefore; y++)
                     {
                         orderr += "\n";
@@ -1927,10 +1927,10 @@ namespace SmartPrint
                     {
                         orderr += "****************REPRINT***************\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
                     if (postype == "0" || postype == "8")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "KOT No           Date          Time     \n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "KOT No           Date          Time     \n";
                     orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                     if (postype == "0")
                         orderr += "User ID  : " + uid.PadRight(12) + "Server : " + Steward.PadRight(10) + "\n";
@@ -1940,7 +1940,7 @@ namespace SmartPrint
                         orderr += "Remark  : " + orderRemark + "\n";
                     if (comptype != "") 
                         orderr += "NC Guest: " + comptype + "\n";
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "------------------------------------------\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "------------------------------------------\n";
                     orderr += "Item Name                              Qty\n";
                     orderr += "------------------------------------------\n";
                     for (int j = 0; j <= itemname.Count - 1; j++)
@@ -1954,7 +1954,7 @@ namespace SmartPrint
                     {
                         orderr += "\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "i";
+                    orderr += AsciiControlChars.Escape.ToString() + "i";
                     oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
@@ -1998,8 +1998,8 @@ namespace SmartPrint
                     oWriter.Write((char)27);
                     oWriter.Write('3');
                     oWriter.Write((char)24);
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                     // The blank lines before the slip use linebefore, which the caller passes as
                     // Order_Before.
                     for (int y = 0; y <= linebefore; y++)
@@ -2022,10 +2022,10 @@ namespace SmartPrint
                     {
                         orderr += "***********REPRINT***********\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
                     if (postype == "0" || postype == "8")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Order No   Date       Time     \n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Order No   Date       Time     \n";
                     orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                     if (postype == "0")
                         orderr += "User ID: " + uid.PadRight(8) + "Server: " + Steward.PadRight(8) + "\n";
@@ -2034,7 +2034,7 @@ namespace SmartPrint
                     if (orderRemark != "")
                         orderr += "Remark  : " + orderRemark + "\n";
                     if (comptype != "") orderr += "NC Guest: " + comptype + "\n";
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "---------------------------------\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "---------------------------------\n";
                     orderr += "Item Name                              Qty\n";
                     orderr += "---------------------------------\n";
                     for (int j = 0; j <= itemname.Count - 1; j++)
@@ -2048,7 +2048,7 @@ namespace SmartPrint
                     {
                         orderr += "\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "i";
+                    orderr += AsciiControlChars.Escape.ToString() + "i";
                     oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
@@ -2102,8 +2102,8 @@ namespace SmartPrint
                     {
                         // The newline after each setup command feeds one extra line before the
                         // linebefore blanks.
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString() + "\n";
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString() + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString() + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString() + "\n";
                         for (int p = 0; p <= linebefore; p++)
                         {
                             orderr += "\n";
@@ -2124,24 +2124,24 @@ namespace SmartPrint
                         {
                             orderr += "**********REPRINT**********\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
                         orderr += "Department : " + kit + "\n";
                         if (postype == "0" || postype == "8")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
                         if (postype == "3")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No      Date       " + "Time".PadRight(8) + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No      Date       " + "Time".PadRight(8) + "\n";
                         orderr += OrderNo.PadRight(12) + dt.PadRight(11) + time.PadRight(8) + "\n";
                         if (postype == "0" || postype == "3")
                             orderr += "User ID: " + uid.PadRight(8) + "Server: " + Steward.PadRight(8) + "\n";
                         else
                             orderr += "User ID : " + uid.PadRight(10) + "\n";
                         if (orderRemark != "")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
 
                         if (comptype != "") orderr += "NC Guest: " + comptype + "\n";
 
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "-------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "-------------------------------\n";
                         orderr += "Item Name                    Qty\n";
                         orderr += "-------------------------------\n";
                         for (int j = 0; j <= itemname.Count - 1; j++)
@@ -2168,7 +2168,7 @@ namespace SmartPrint
                         {
                             orderr += "\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "i";
+                        orderr += AsciiControlChars.Escape.ToString() + "i";
                         oWriter.Write(orderr.ToCharArray());
                     }
                     if (!ShowFlag)
@@ -2218,8 +2218,8 @@ namespace SmartPrint
                     MemoryStream oMemory = new MemoryStream();
                     using (BinaryWriter oWriter = new BinaryWriter(oMemory))
                     {
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                         for (int y = 0; y <= linebefore; y++)
                         {
                             orderr += "\n";
@@ -2240,13 +2240,13 @@ namespace SmartPrint
                         {
                             orderr += "***********REPRINT**********\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
                         orderr += "Department : " + kit + "\n";
                         // Only POS type 0 prints the table here; the printer lookup still uses tbl
                         // for all types.
                         if (postype == "0")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Order No   Date       Time      \n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Order No   Date       Time      \n";
                         orderr += OrderNo.PadRight(11) + dt.PadRight(11) + time.PadRight(10) + "\n";
                         if (postype == "0")
                             orderr += "UID: " + uid.PadRight(12) + "Stw: " + Steward.PadRight(10) + "\n";
@@ -2255,7 +2255,7 @@ namespace SmartPrint
                         if (orderRemark != "")
                             orderr += "Remark  : " + orderRemark + "\n";
                         if (comptype != "") orderr += "NC Guest: " + comptype + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "--------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "--------------------------------\n";
                         orderr += "Item Name                     Qty\n";
                         orderr += "--------------------------------\n";
 
@@ -2274,7 +2274,7 @@ namespace SmartPrint
                         {
                             orderr += "\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "i";
+                        orderr += AsciiControlChars.Escape.ToString() + "i";
                         oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
@@ -2332,47 +2332,47 @@ namespace SmartPrint
                     MemoryStream oMemory = new MemoryStream();
                     using (BinaryWriter oWriter = new BinaryWriter(oMemory))
                     {
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                         for (int y = 0; y <= linebefore; y++)
                         {
                             orderr += "\n";
                         }
                         if (OrderFlag == "C")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "******************VOID*******************\n";
                         }
                         if (OrderFlag == "M")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "***************MODIFIED****************\n";
                         }
                         if (OrderFlag == "R")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "*************RUNNING TABLE************\n";
                         }
                         if (OrderFlag == "O")
                         {
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "****************REPRINT***************\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Outlet : " + posName + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Outlet : " + posName + "\n";
                         orderr += "Department : " + kit + "\n";
                         if (postype == "0" || postype == "8")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
                         if (postype == "3")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No             Date          Time     \n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No             Date          Time     \n";
                         orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                         if (postype == "0" || postype == "3")
                             orderr += "UID: " + uid.PadRight(12) + "Pax: " + pax.PadRight(3) + "Stw: " + Steward.PadRight(10) + "\n";
                         else
                             orderr += "User ID  : " + uid.PadRight(12) + "\n";
                         if (orderRemark != "")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Remark  : " + orderRemark + "\n";
 
                         if (comptype != "")
                             orderr += "NC Guest: " + comptype + "\n";
 
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
                         orderr += "Item Name                              Qty\n";
                         orderr += "------------------------------------------\n";
                         for (int j = 0; j <= itemname.Count - 1; j++)
@@ -2404,7 +2404,7 @@ namespace SmartPrint
                         {
                             orderr += "\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "i";
+                        orderr += AsciiControlChars.Escape.ToString() + "i";
                         oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
@@ -2476,13 +2476,13 @@ namespace SmartPrint
                         {
                             orderr += "**********REPRINT**********\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
                         orderr += "Department : " + kit + "\n";
                         if (postype == "0" || postype == "8")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
                         if (postype == "3")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No      Date       Time     \n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No      Date       Time     \n";
                         orderr += OrderNo.PadRight(12) + dt.PadRight(11) + time.PadRight(9) + "\n";
                         if (postype == "0" || postype == "3")
                             orderr += "User ID: " + uid.PadRight(8) + "Server: " + Steward.PadRight(8) + "\n";
@@ -2493,7 +2493,7 @@ namespace SmartPrint
 
                         if (comptype != "") orderr += "NC Guest: " + comptype + "\n";
 
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "-------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "-------------------------------\n";
                         orderr += "Item Name                    Qty\n";
                         orderr += "-------------------------------\n";
                         for (int j = 0; j <= itemname.Count - 1; j++)
@@ -2516,7 +2516,7 @@ namespace SmartPrint
                         {
                             orderr += "\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "i";
+                        orderr += AsciiControlChars.Escape.ToString() + "i";
                         oWriter.Write(orderr.ToCharArray());
                     }
                     if (!ShowFlag)
@@ -2564,8 +2564,8 @@ namespace SmartPrint
                     MemoryStream oMemory = new MemoryStream();
                     using (BinaryWriter oWriter = new BinaryWriter(oMemory))
                     {
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                        orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                        orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                         for (int y = 0; y <= linebefore; y++)
                         {
                             orderr += "\n";
@@ -2586,11 +2586,11 @@ namespace SmartPrint
                         {
                             orderr += "***********REPRINT**********\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
                         orderr += "Kitchen : " + kit + "\n";
                         if (postype == "0" || postype == "8")
-                            orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Order No   Date       Time      \n";
+                            orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Order No   Date       Time      \n";
                         orderr += OrderNo.PadRight(11) + dt.PadRight(11) + time.PadRight(10) + "\n";
                         if (postype == "0")
                             orderr += "UID: " + uid.PadRight(12) + "Stw: " + Steward.PadRight(10) + "\n";
@@ -2598,7 +2598,7 @@ namespace SmartPrint
                             orderr += "Cashier  : " + uid.PadRight(12) + "\n";
                         if (orderRemark != "")
                             orderr += "Remark  : " + orderRemark + "\n";
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "--------------------------------\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "--------------------------------\n";
                         orderr += "Item Name                     Qty\n";
                         orderr += "--------------------------------\n";
 
@@ -2617,7 +2617,7 @@ namespace SmartPrint
                         {
                             orderr += "\n";
                         }
-                        orderr += Convert.ToChar(27).ToString() + "i";
+                        orderr += AsciiControlChars.Escape.ToString() + "i";
                         oWriter.Write(orderr.ToCharArray());
                         oWriter.Write((char)66);
                         oWriter.Write((char)3);
@@ -2685,13 +2685,13 @@ namespace SmartPrint
                     // other slips.
                     oWriter.Write((char)51);
                     oWriter.Write((char)24);
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                     orderr += "***************COMPLIMENTARY****************\n";
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
                     if (postype == "0")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Date          Time     \n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Date          Time     \n";
                     orderr += dt.PadRight(14) + time.PadRight(9) + "\n";
                     if (postype == "0")
                         orderr += "Cashier  : " + uid.PadRight(12) + "Server : " + Steward.PadRight(10) + "\n";
@@ -2699,7 +2699,7 @@ namespace SmartPrint
                         orderr += "Cashier  : " + uid.PadRight(12) + "\n";
                     if (orderRemark != "")
                         orderr += "Remark  : " + orderRemark + "\n";
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
                     orderr += "Item Name                              Qty\n";
                     orderr += "------------------------------------------\n";
                     for (int j = 0; j <= itemname.Count - 1; j++)
@@ -2713,7 +2713,7 @@ namespace SmartPrint
                     orderr += "\n";
                     orderr += "\n";
                     orderr += "\n";
-                    orderr += Convert.ToChar(27).ToString() + "i";
+                    orderr += AsciiControlChars.Escape.ToString() + "i";
                     oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
@@ -2756,8 +2756,8 @@ namespace SmartPrint
                     oWriter.Write((char)27);
                     oWriter.Write((char)51);
                     oWriter.Write((char)24);
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                     for (int y = 0; y <= linebefore; y++)
                     {
                         orderr += "\n";
@@ -2778,10 +2778,10 @@ namespace SmartPrint
                     {
                         orderr += "***********REPRINT**********\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
                     if (postype == "0" || postype == "8")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Order No  Date        Time      \n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Order No  Date        Time      \n";
                     orderr += OrderNo.PadRight(10) + dt.PadRight(12) + time.PadRight(10) + "\n";
                     if (postype == "0")
                         orderr += "UID: " + uid.PadRight(12) + "Stw: " + Steward.PadRight(11) + "\n";
@@ -2792,7 +2792,7 @@ namespace SmartPrint
 
                     if (comptype != "") orderr += "NC Guest: " + comptype + "\n";
 
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "--------------------------------\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "--------------------------------\n";
                     orderr += "Item Name                   Qty\n";
                     orderr += "--------------------------------\n";
                     for (int j = 0; j <= itemname.Count - 1; j++)
@@ -2806,7 +2806,7 @@ namespace SmartPrint
                     {
                         orderr += "\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "i";
+                    orderr += AsciiControlChars.Escape.ToString() + "i";
                     oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
@@ -2850,8 +2850,8 @@ namespace SmartPrint
                     oWriter.Write((char)27);
                     oWriter.Write((char)51);
                     oWriter.Write((char)24);
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                     for (int y = 0; y <= linebefore; y++)
                     {
                         orderr += "\n";
@@ -2872,10 +2872,10 @@ namespace SmartPrint
                     {
                         orderr += "***********REPRINT***********\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "POS : " + posName + "\n";
                     if (postype == "0" || postype == "8")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "Order No   Date       Time     \n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "Order No   Date       Time     \n";
                     orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                     if (postype == "0")
                         orderr += "User ID: " + uid.PadRight(8) + "Server: " + Steward.PadRight(8) + "\n";
@@ -2886,7 +2886,7 @@ namespace SmartPrint
 
                     if (comptype != "") orderr += "NC Guest: " + comptype + "\n";
 
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "---------------------------------\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "---------------------------------\n";
                     orderr += "Item Name                              Qty\n";
                     orderr += "---------------------------------\n";
                     for (int j = 0; j <= itemname.Count - 1; j++)
@@ -2900,7 +2900,7 @@ namespace SmartPrint
                     {
                         orderr += "\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "i";
+                    orderr += AsciiControlChars.Escape.ToString() + "i";
                     oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
@@ -2944,8 +2944,8 @@ namespace SmartPrint
                     oWriter.Write((char)27);
                     oWriter.Write((char)51);
                     oWriter.Write((char)24);
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(64).ToString();
-                    orderr += Convert.ToChar(27).ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString();
+                    orderr += AsciiControlChars.Escape.ToString() + Convert.ToChar(97).ToString() + Convert.ToChar(1).ToString();
                     for (int y = 0; y <= linebefore; y++)
                     {
                         orderr += "\n";
@@ -2966,12 +2966,12 @@ namespace SmartPrint
                     {
                         orderr += "****************REPRINT***************\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Outlet : " + posName + "\n";
                     if (postype == "0" || postype == "8")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Table : " + tbl + "\n";
                     if (postype == "3")
-                        orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No           Date          Time     \n";
+                        orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(16).ToString() + "Room : " + tbl + "\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "KOT No           Date          Time     \n";
                     orderr += OrderNo.PadRight(19) + dt.PadRight(14) + time.PadRight(9) + "\n";
                     if (postype == "0")
                         orderr += "User ID  : " + uid.PadRight(12) + "Server : " + Steward.PadRight(10) + "\n";
@@ -2983,7 +2983,7 @@ namespace SmartPrint
                     if (comptype != "") 
                         orderr += "NC Guest: " + comptype + "\n";
 
-                    orderr += Convert.ToChar(27).ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
+                    orderr += AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + "------------------------------------------\n";
                     orderr += "Item Name                              Qty\n";
                     orderr += "------------------------------------------\n";
                     for (int j = 0; j <= itemname.Count - 1; j++)
@@ -2997,7 +2997,7 @@ namespace SmartPrint
                     {
                         orderr += "\n";
                     }
-                    orderr += Convert.ToChar(27).ToString() + "i";
+                    orderr += AsciiControlChars.Escape.ToString() + "i";
                     oWriter.Write(orderr.ToCharArray());
                     oWriter.Write((char)66);
                     oWriter.Write((char)3);
