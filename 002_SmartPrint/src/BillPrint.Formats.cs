@@ -17,14 +17,13 @@ namespace SmartPrint
         /// ShowFlag is true, no control codes are added, no QR codes are made and nothing is sent
         /// to a printer, but the method still returns true.
         /// </summary>
-        bool BillPrintFormat25(string Header, string Footer, int billBefore, int billAfter, string posName, string BillNo, DateTime dt, string time, string uid, System.Collections.ArrayList itemcode, System.Collections.ArrayList itemname, System.Collections.ArrayList itemRate, System.Collections.ArrayList itemqty, bool ShowFlag, System.Collections.ArrayList strtaxdesc, System.Collections.ArrayList dbltaxable, System.Collections.ArrayList dbltax, double billamt, string postype, string tbl, string stw, double tender, System.Collections.ArrayList strdiscount, System.Collections.ArrayList dbldiscount, string GuestName, string GuestAddress1, string GuestAddress2, string guestPhone, string gstin, string state, string statename, string billstatus, string billremark, string billreason,string cardbalance,string cardno,string session,System.Collections.ArrayList variants,string compguest,double depositrefundable, string pax, ArrayList paymode, ArrayList payamt, string KOT, string RoomNo,string companyname,string guestid,double totalbillamount,ArrayList catName,ArrayList catAmt)
+        bool BillPrintFormat25(string Header, string Footer, int billBefore, int billAfter, string posName, string BillNo, DateTime dt, string time, string uid, ArrayList itemcode, ArrayList itemname, ArrayList itemRate, ArrayList itemqty, bool ShowFlag, ArrayList strtaxdesc, ArrayList dbltaxable, ArrayList dbltax, double billamt, string postype, string tbl, string stw, double tender, ArrayList strdiscount, ArrayList dbldiscount, string GuestName, string GuestAddress1, string GuestAddress2, string guestPhone, string gstin, string state, string statename, string billstatus, string billremark, string billreason,string cardbalance,string cardno,string session,ArrayList variants,string compguest,double depositrefundable, string pax, ArrayList paymode, ArrayList payamt, string KOT, string RoomNo,string companyname,string guestid,double totalbillamount,ArrayList catName,ArrayList catAmt)
         {
             // Any exception, from formatting, from the database or from Print, ends up in the
             // single catch below. So a false result can come after some printers have already
             // received the bill.
             try
             {
-                string mystr = "";
                 string stringToPrint = "";
                 double total = 0;
                 // The stream is read with ToArray after the writer's using block has closed it.
@@ -33,13 +32,11 @@ namespace SmartPrint
                 MemoryStream ms = new MemoryStream();
                 using (BinaryWriter bw = new BinaryWriter(ms))
                 {
-                    // The inner test repeats the outer one, so the init sequence is added only
-                    // when raw printer output is wanted.
+                    // The init sequence is added only when raw printer output is wanted.
                     if (!ShowFlag)
-                        if (ShowFlag == false)
-                        {
-                            stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString()); //to initialize printer
-                        }
+                    {
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString()); //to initialize printer
+                    }
 
                     // The loop bound is inclusive, so it always feeds one line more than
                     // billBefore. A value of 2 gives 3 blank lines, and 0 still gives one.
@@ -175,10 +172,7 @@ namespace SmartPrint
                         stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(0).ToString() + "------------------------------------------" + '\n');
                     // A zero total means no "Total of Bills" line. Any other value, including a
                     // negative one, is printed.
-                    if (totalbillamount == 0)
-                    {
-                    }
-                    else
+                    if (totalbillamount != 0)
                     {
                         if (ShowFlag)
                             stringToPrint = stringToPrint + "Total of Bills".PadRight(30) + totalbillamount.ToString("0.00").PadLeft(10) + '\n';
@@ -282,7 +276,6 @@ namespace SmartPrint
                     else
                         stringToPrint = stringToPrint + AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + Footer + '\n';
 
-                    mystr = stringToPrint;
                     // The text built so far is written in one piece, after the logo bytes and
                     // before any QR image.
                     bw.Write(stringToPrint.ToCharArray());
@@ -322,9 +315,7 @@ namespace SmartPrint
                         }
                         if (mymrntname != "")
                         {
-
-                            String q = mymrntname;
-                            printqrpayment(q);
+                            printqrpayment(mymrntname);
                             RenderQR(bw);
                         }
                     }
@@ -363,7 +354,7 @@ namespace SmartPrint
             }
             catch (Exception exp)
             {
-                MessageBox.Show(exp.Message.ToString(), "Print Error");
+                MessageBox.Show(exp.Message, "Print Error");
                 return false;
             }
         }
@@ -374,21 +365,19 @@ namespace SmartPrint
         /// and cash change is shown when no card is used. The same parallel-list rules and ShowFlag
         /// behaviour apply.
         /// </summary>
-        bool BillPrintFormat26(string Header, string Footer, int billBefore, int billAfter, string posName, string BillNo, DateTime dt, string time, string uid, System.Collections.ArrayList itemcode, System.Collections.ArrayList itemname, System.Collections.ArrayList itemRate, System.Collections.ArrayList itemqty, bool ShowFlag, System.Collections.ArrayList strtaxdesc, System.Collections.ArrayList dbltaxable, System.Collections.ArrayList dbltax, double billamt, string postype, string tbl, string stw, double tender, System.Collections.ArrayList strdiscount, System.Collections.ArrayList dbldiscount, string GuestName, string GuestAddress1, string GuestAddress2, string guestPhone, string gstin, string state, string statename, string billstatus, string billremark, string billreason, string cardbalance, string cardno, string session, System.Collections.ArrayList variants, string compguest, double depositrefundable, string pax, ArrayList paymode, ArrayList payamt, string RoomNo, string companyname, double totalbillamount)
+        bool BillPrintFormat26(string Header, string Footer, int billBefore, int billAfter, string posName, string BillNo, DateTime dt, string time, string uid, ArrayList itemcode, ArrayList itemname, ArrayList itemRate, ArrayList itemqty, bool ShowFlag, ArrayList strtaxdesc, ArrayList dbltaxable, ArrayList dbltax, double billamt, string postype, string tbl, string stw, double tender, ArrayList strdiscount, ArrayList dbldiscount, string GuestName, string GuestAddress1, string GuestAddress2, string guestPhone, string gstin, string state, string statename, string billstatus, string billremark, string billreason, string cardbalance, string cardno, string session, ArrayList variants, string compguest, double depositrefundable, string pax, ArrayList paymode, ArrayList payamt, string RoomNo, string companyname, double totalbillamount)
         {
             try
             {
-                string mystr = "";
                 string stringToPrint = "";
                 double total = 0;
                 MemoryStream ms = new MemoryStream();
                 using (BinaryWriter bw = new BinaryWriter(ms))
                 {
                     if (!ShowFlag)
-                        if (ShowFlag == false)
-                        {
-                            stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString()); //to initialize printer
-                        }
+                    {
+                        stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + Convert.ToChar(64).ToString()); //to initialize printer
+                    }
                     // Inclusive bound: billBefore + 1 line feeds.
                     for (int i = 0; i <= billBefore; i++)
                     {
@@ -490,10 +479,7 @@ namespace SmartPrint
                     else
                         stringToPrint = stringToPrint + (AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(0).ToString() + "------------------------------------------" + '\n');
 
-                    if (totalbillamount == 0)
-                    {
-                    }
-                    else
+                    if (totalbillamount != 0)
                     {
                         if (ShowFlag)
                             stringToPrint = stringToPrint + "Total of Bills".PadRight(30) + totalbillamount.ToString("0.00").PadLeft(10) + '\n';
@@ -567,7 +553,6 @@ namespace SmartPrint
                     else
                         stringToPrint = stringToPrint + AsciiControlChars.Escape.ToString() + "!" + Convert.ToChar(8).ToString() + Footer + '\n';
 
-                    mystr = stringToPrint;
                     bw.Write(stringToPrint.ToCharArray());
 
                     string myupiid = "";
@@ -599,9 +584,7 @@ namespace SmartPrint
                         }
                         if (mymrntname != "")
                         {
-
-                            String q = mymrntname;
-                            printqrpayment(q);
+                            printqrpayment(mymrntname);
                             RenderQR(bw);
                         }
                     }
@@ -660,7 +643,7 @@ namespace SmartPrint
             }
             catch (Exception exp)
             {
-                MessageBox.Show(exp.Message.ToString(), "Print Error");
+                MessageBox.Show(exp.Message, "Print Error");
                 return false;
             }
         }
