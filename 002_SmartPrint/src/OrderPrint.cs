@@ -203,7 +203,7 @@ namespace SmartPrint
             }
             catch (Exception exp)
             {
-                global.writelog(exp.Message.ToString());
+                global.writelog(exp.Message);
                 // The error is logged and true is still returned, so a failed query or print looks
                 // like success to the caller.
                 return true;
@@ -697,7 +697,7 @@ namespace SmartPrint
             }
             catch (Exception exp)
             {
-                global.writelog(exp.Message.ToString());
+                global.writelog(exp.Message);
                 // Errors are logged and then reported as success.
                 return true;
             }
@@ -970,7 +970,7 @@ namespace SmartPrint
             {
                 // Any failure, including a spooler error on one printer, is logged and stops the
                 // remaining kitchens. The result is false, and the caller ignores it.
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -1100,7 +1100,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -1257,7 +1257,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -1384,7 +1384,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -1495,7 +1495,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -1641,7 +1641,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -1765,7 +1765,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -1882,7 +1882,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -1975,7 +1975,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -2069,7 +2069,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -2188,7 +2188,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -2301,7 +2301,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -2427,7 +2427,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -2536,7 +2536,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -2658,7 +2658,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -2734,7 +2734,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -2827,7 +2827,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -2921,7 +2921,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }
@@ -3018,7 +3018,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                global.writelog(ex.Message.ToString());
+                global.writelog(ex.Message);
                 return false;
             }
         }

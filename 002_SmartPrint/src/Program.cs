@@ -121,7 +121,7 @@ namespace SmartPrint
             catch (Exception ex)
             {
                 System.Threading.Thread.Sleep(3000);
-                @global.writelog(ex.Message.ToString());
+                @global.writelog(ex.Message);
                 // On any failure this waits three seconds and tries again, so it never returns
                 // until a connection opens.
                 goto retry;
@@ -214,7 +214,7 @@ namespace SmartPrint
                     }
                     catch (Exception ex)
                     {
-                        @global.writelog("PinrtOrderBill: " + ex.Message.ToString());
+                        @global.writelog("PinrtOrderBill: " + ex.Message);
                         // After an error in a pass the loop waits five seconds and reconnects,
                         // then still takes the normal four-second wait before polling again.
                         System.Threading.Thread.Sleep(5000);
@@ -226,7 +226,7 @@ namespace SmartPrint
             }
             catch (Exception ex)
             {
-                @global.writelog("PrintOrderBill: " + ex.Message.ToString());
+                @global.writelog("PrintOrderBill: " + ex.Message);
                 checkconnection();
             }
         }

@@ -204,7 +204,7 @@ namespace MobileApi.Controllers
             {
                 trnstatus tr = new trnstatus();
                 tr.status = "false";
-                tr.message = ex.Message.ToString();
+                tr.message = ex.Message;
                 return tr;
 
                 

@@ -204,7 +204,7 @@ namespace MobileApi.Controllers
             {
                 trnstatus tr = new trnstatus();
                 tr.status = "Error";
-                tr.message = ex.Message.ToString();
+                tr.message = ex.Message;
                 return tr;
 
 

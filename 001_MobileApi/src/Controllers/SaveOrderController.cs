@@ -158,7 +158,7 @@ namespace MobileApi.Controllers
             }
             catch (System.Exception ex)
             {
-                return new trnstatus { status = "false", message = ex.Message.ToString() };
+                return new trnstatus { status = "false", message = ex.Message };
 
             }
 
