@@ -114,7 +114,7 @@ namespace SmartPrint
                     if (dblItemamt == 0)
                         dblTaxamount = Convert.ToDouble(dr["factor"]);
                     else
-                        dblTaxamount = Convert.ToDouble(dblItemamt);
+                        dblTaxamount = dblItemamt;
                     taxable = dblTaxamount;
                 }
                 else if (dr["TaxOn"].ToString() == "Tax")

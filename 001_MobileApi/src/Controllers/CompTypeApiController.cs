@@ -34,7 +34,7 @@ namespace MobileApi.Controllers
                 conn.Close();
                 return orderlist;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 throw;
             }

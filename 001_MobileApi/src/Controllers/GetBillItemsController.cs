@@ -104,7 +104,7 @@ namespace MobileApi.Controllers
 
                 return getbillitems;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }

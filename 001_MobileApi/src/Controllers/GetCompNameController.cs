@@ -27,7 +27,7 @@ namespace MobileApi.Controllers
                 conn.Close();
                 return compNmae;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }

@@ -39,7 +39,7 @@ namespace MobileApi.Controllers
 
                 return order ;
             }
-            catch(Exception ex)
+            catch(Exception)
             {
 
                 throw;

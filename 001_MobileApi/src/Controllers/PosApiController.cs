@@ -34,7 +34,7 @@ namespace MobileApi.Controllers
                 con.Close();
                 return lst;
             }
-			catch(Exception ex)
+			catch(Exception)
 			{
                 throw;
 

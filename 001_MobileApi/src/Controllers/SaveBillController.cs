@@ -15,7 +15,6 @@ namespace MobileApi.Controllers
         {
             try
             {
-                bool blisttype = false;
                 DataTable dt1 = @global.Item();
                 DataTable dt2 = @global.variantitem();
                 DataTable dttax1 = @global.TaxTrn();
@@ -71,7 +70,6 @@ namespace MobileApi.Controllers
                             dr2["Grp"] = item.groupcode;
                             dr2["ITEM_TYP"] = item.itemtype;
                             dr2["SN"] = item.SN;
-                            blisttype = true;
                             dr2["Extra2"] = item.Extra2;
                             dr2["ACT_RATE"] = item.itemrate;
                             dr2["COMP_TYPE"] = item.comptype;
@@ -108,7 +106,6 @@ namespace MobileApi.Controllers
                             dr2["Grp"] = item.groupcode;
                             dr2["ITEM_TYP"] = item.itemtype;
                             dr2["SN"] = item.SN;
-                            blisttype = true;
 
                             dr2["Extra2"] = item.Extra2;
                             dr2["ACT_RATE"] = item.itemrate;

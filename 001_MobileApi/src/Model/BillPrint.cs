@@ -85,7 +85,6 @@ namespace MobileApi.Model
         private string findtaxdesc(string taxcode)
         {
             string strname = "";
-            SqlCommand comm = new SqlCommand();
             // Returns the name from the last matching row, or an empty string when the code is
             // unknown. The code is quoted into the SQL text with single quotes doubled, and null
             // is treated as an empty code.
@@ -100,7 +99,6 @@ namespace MobileApi.Model
         private string findstewardname(string stwcode)
         {
             string strname = "";
-            SqlCommand comm = new SqlCommand();
             // Looks the steward up by userid and returns the Name column of the last matching row.
             // When no employee matches, the result is an empty string and the Stw field prints
             // blank.
@@ -115,7 +113,6 @@ namespace MobileApi.Model
         private string findhsncode(string itemcode)
         {
             string strname = "";
-            SqlCommand comm = new SqlCommand();
             // Looks the item up by id and returns its hsn_Code. An item without a master row gets
             // an empty HSN entry.
             DataSet ds = global.getdataset("select * from POS_Item_Mst where id='" + (itemcode ?? "").Replace("'", "''") + "'", "tbl");
@@ -798,7 +795,7 @@ namespace MobileApi.Model
                 }
                 return strprn;
             }
-            catch (Exception exp)
+            catch (Exception)
             {
                 return "";
             }

@@ -129,7 +129,6 @@ namespace MobileApi.Model
                 Arr_Tax[pos, 5] = taxable.ToString("0.00");
                 pos++;
             }
-            SqlCommand cmd = new SqlCommand();
             for (int i = 0; i <= pos - 1; i++)
             {
                 TaxData = TaxData + Arr_Tax[i, 3] + System.Convert.ToChar(1) + Arr_Tax[i, 4] + System.Convert.ToChar(1) + Arr_Tax[i, 5] + System.Convert.ToChar(2);
@@ -171,7 +170,7 @@ namespace MobileApi.Model
                     }
                     else
                     {
-                        dbl_tax = System.Convert.ToDouble(dblItemamt);
+                        dbl_tax = dblItemamt;
                     }
                     
                     taxable = dbl_tax;
@@ -262,7 +261,7 @@ namespace MobileApi.Model
                 conn.Close();
                 return dbl_tax;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 throw;
             }
@@ -284,8 +283,6 @@ namespace MobileApi.Model
                 roundby = System.Convert.ToDouble(dr["Round_Dbl"]);
                 by = dr["Round_By"].ToString();
             }
-            SqlCommand cmd = new SqlCommand();
-            SqlDataAdapter adapter = new SqlDataAdapter();
             SqlCommand dscommand = new SqlCommand("SELECT dbo.GetRoundOff(@val,@Roundby,@strBy)", conn);
             dscommand.Parameters.AddWithValue("@val", value);
             dscommand.Parameters.AddWithValue("@Roundby", roundby);
@@ -359,7 +356,6 @@ namespace MobileApi.Model
 
         public static void ExecuteNon(string strsql)
         {
-            DataSet dataset = new DataSet();
             using SqlConnection conn = new SqlConnection();
             conn.ConnectionString = sampleConnectionString;
             conn.Open();
