@@ -241,16 +241,16 @@ namespace SmartPrint
         }
         private string findcompanyName(string company)
         {
-            string catname = "";
+            string companyname = "";
             // Null ids become an empty string and single quotes are doubled so the id stays inside
             // the quoted SQL literal.
             DataSet set = global.GetDataset("select name from fo_company_master where ID='" + (company ?? "").Replace("'", "''") + "'", "tbl");
             // With several matching rows the last one wins; with none the empty text is returned.
             foreach (DataRow rw in set.Tables[0].Rows)
             {
-                catname = rw[0].ToString();
+                companyname = rw[0].ToString();
             }
-            return catname;
+            return companyname;
         }
         private string findcatName(string catid)
         {

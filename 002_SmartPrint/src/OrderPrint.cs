@@ -22,9 +22,8 @@ namespace SmartPrint
         /// </summary>
         int taxcount = 0;
         /// <summary>
-        /// One row per active tax code, in ID order. Columns: 0 tax name, 1 running tax amount, 2
-        /// running second amount, 3 tax type, 4 tax ID, 5 manual flag. Columns 1 and 2 are kept as
-        /// strings with two decimals ("0.00") and are re-parsed each time they are added to.
+        /// One row per active tax code, in ID order. Columns: 0 tax name, 1 and 2 "0" (not read), 3
+        /// tax type, 4 tax ID, 5 manual flag.
         /// </summary>
         private string[,] m_strTax;
 
@@ -38,9 +37,9 @@ namespace SmartPrint
             string strKit = "";
             SqlDataAdapter kitAdap = new SqlDataAdapter("select KIT_DESC from POS_KIT_MST where ID=(select KITID from POS_ITEM_MST where ID=@itemcode)", global.conn);
             kitAdap.SelectCommand.Parameters.AddWithValue("@itemcode", stritemcode ?? "");
-            DataSet SalesResult = new DataSet();
-            kitAdap.Fill(SalesResult, "tbl");
-            foreach (DataRow oRow in SalesResult.Tables[0].Rows)
+            DataSet kitSet = new DataSet();
+            kitAdap.Fill(kitSet, "tbl");
+            foreach (DataRow oRow in kitSet.Tables[0].Rows)
             {
                 // The kitchen description returned here is the key the kitchen formats group lines
                 // by. Items whose kitchen is missing all share the empty-string group.
@@ -382,12 +381,12 @@ namespace SmartPrint
                     {
                         SqlDataAdapter guestAdap = new SqlDataAdapter("Select * from POS_Guest where ID=@guest", global.conn);
                         guestAdap.SelectCommand.Parameters.AddWithValue("@guest", orderRow["Guest"].ToString());
-                        DataSet oOpenSet = new DataSet();
-                        guestAdap.Fill(oOpenSet, "tbl");
-                        foreach (DataRow Open1row in oOpenSet.Tables[0].Rows)
+                        DataSet guestSet = new DataSet();
+                        guestAdap.Fill(guestSet, "tbl");
+                        foreach (DataRow guestRow in guestSet.Tables[0].Rows)
                         {
-                            GuestName = Open1row["GuestName"].ToString();
-                            Phone = Open1row["Phone"].ToString();
+                            GuestName = guestRow["GuestName"].ToString();
+                            Phone = guestRow["Phone"].ToString();
                         }
                     }
                     // The bill type is read only when the order already has a bill. The bill
@@ -397,11 +396,11 @@ namespace SmartPrint
                         SqlDataAdapter billAdap = new SqlDataAdapter("Select BILL_TYP from POS_BILL_TRN where Bill_No=@billno and DT=@dt", global.conn);
                         billAdap.SelectCommand.Parameters.AddWithValue("@billno", orderRow["Bill_No"].ToString());
                         billAdap.SelectCommand.Parameters.AddWithValue("@dt", dt.ToString("yyyy/MM/dd"));
-                        DataSet oOpenSet = new DataSet();
-                        billAdap.Fill(oOpenSet, "tbl");
-                        foreach (DataRow Open1row in oOpenSet.Tables[0].Rows)
+                        DataSet billSet = new DataSet();
+                        billAdap.Fill(billSet, "tbl");
+                        foreach (DataRow billRow in billSet.Tables[0].Rows)
                         {
-                            billtyp = Open1row["BILL_TYP"].ToString();
+                            billtyp = billRow["BILL_TYP"].ToString();
                         }
                     }
 
@@ -713,9 +712,9 @@ namespace SmartPrint
             string itemdesc = "";
             SqlDataAdapter itemAdap = new SqlDataAdapter("select Item_Desc,Item_Open from POS_Item_mst where ID=@itemid", global.conn);
             itemAdap.SelectCommand.Parameters.AddWithValue("@itemid", itemid.ToString());
-            DataSet posnameDataset = new DataSet();
-            itemAdap.Fill(posnameDataset, "tbl");
-            foreach (DataRow oRow in posnameDataset.Tables[0].Rows)
+            DataSet itemDataset = new DataSet();
+            itemAdap.Fill(itemDataset, "tbl");
+            foreach (DataRow oRow in itemDataset.Tables[0].Rows)
             {
                 itemdesc = oRow["Item_Desc"].ToString();
                 // A NULL Item_Open makes Convert.ToBoolean throw from DBNull. The exception
@@ -729,9 +728,9 @@ namespace SmartPrint
                     openAdap.SelectCommand.Parameters.AddWithValue("@posid", posid ?? "");
                     DataSet oOpenSet = new DataSet();
                     openAdap.Fill(oOpenSet, "tblo");
-                    foreach (DataRow Open1row in oOpenSet.Tables[0].Rows)
+                    foreach (DataRow deviationRow in oOpenSet.Tables[0].Rows)
                     {
-                        itemdesc = Open1row["Item_Desc"].ToString();
+                        itemdesc = deviationRow["Item_Desc"].ToString();
                     }
                 }
             }
@@ -802,11 +801,11 @@ namespace SmartPrint
         private string findkitcode(string kitdesc)
         {
             string kitcode = "";
-            SqlDataAdapter oRecpNorAdap = new SqlDataAdapter("select * from POS_KIT_MST where KIT_Desc=@kitdesc", global.conn);
-            oRecpNorAdap.SelectCommand.Parameters.AddWithValue("@kitdesc", kitdesc ?? "");
-            DataSet oRecpNorset = new DataSet();
-            oRecpNorAdap.Fill(oRecpNorset);
-            foreach (DataRow oRow in oRecpNorset.Tables[0].Rows)
+            SqlDataAdapter kitAdap = new SqlDataAdapter("select * from POS_KIT_MST where KIT_Desc=@kitdesc", global.conn);
+            kitAdap.SelectCommand.Parameters.AddWithValue("@kitdesc", kitdesc ?? "");
+            DataSet kitSet = new DataSet();
+            kitAdap.Fill(kitSet);
+            foreach (DataRow oRow in kitSet.Tables[0].Rows)
             {
                 kitcode = oRow["ID"].ToString();
             }

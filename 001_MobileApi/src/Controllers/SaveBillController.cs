@@ -182,9 +182,9 @@ namespace MobileApi.Controllers
                 cmd.Parameters.Add(outputIdParam);
 
                 cmd.ExecuteNonQuery();
-                string[] strSplitdelete = outputIdParam.Value.ToString().Split('^');
+                string[] billnos = outputIdParam.Value.ToString().Split('^');
                 string strbill = "";
-                foreach (string s in strSplitdelete)
+                foreach (string s in billnos)
                 {
                     strbill = strbill + s + ",";
                 }
