@@ -239,8 +239,8 @@ namespace SmartPrint
                     bool flag_loyality = false;
                     // If POS_Config has several rows, the last one with a non-empty
                     // Loyality_Active value decides. With no such row, loyalty stays off.
-                    DataSet dsETA = global.GetDataset("Select * from POS_Config", "tbl");
-                    foreach (DataRow dr in dsETA.Tables[0].Rows)
+                    DataSet dsconfig = global.GetDataset("Select * from POS_Config", "tbl");
+                    foreach (DataRow dr in dsconfig.Tables[0].Rows)
                     {
                         if (dr["Loyality_Active"].ToString() != "")
                             flag_loyality = Convert.ToBoolean(dr["Loyality_Active"]);

@@ -85,7 +85,7 @@ namespace SmartPrint
                 string ServerIP = "";
                 string UserId = "";
                 string UserPW = "";
-                string DB_STR_USR_ENT = "";
+                string Database = "";
                 using (System.IO.StreamReader fileRead1 = new System.IO.StreamReader(@global.apppath + "\\startup.sys"))
                 {
                     while ((lin = fileRead1.ReadLine()) != null)
@@ -96,15 +96,15 @@ namespace SmartPrint
                 // startup.sys is read by position: line 2 holds the database, lines 3 to 5 the
                 // server, user and password; line 1 is not used here. A file with fewer than five
                 // lines throws and falls into the retry below.
-                DB_STR_USR_ENT = sy[1].ToString();
+                Database = sy[1].ToString();
                 ServerIP = sy[2].ToString();
                 UserId = sy[3].ToString();
                 UserPW = sy[4].ToString();
                 @global.MachineName = System.Net.Dns.GetHostName();
                 // Connect Timeout=0 makes an Open wait without limit for the server.
-                @global.connectionstring = "Server= " + ServerIP + " ;Initial Catalog=" + DB_STR_USR_ENT + ";user id = " + UserId + " ;password=" + UserPW + ";Connect Timeout=0";
+                @global.connectionstring = "Server= " + ServerIP + " ;Initial Catalog=" + Database + ";user id = " + UserId + " ;password=" + UserPW + ";Connect Timeout=0";
                 // The logged copy masks the password with stars.
-                @global.writelog("Server= " + ServerIP + " ;Initial Catalog=" + DB_STR_USR_ENT + ";user id = " + UserId + " ;password=****;Connect Timeout=0");
+                @global.writelog("Server= " + ServerIP + " ;Initial Catalog=" + Database + ";user id = " + UserId + " ;password=****;Connect Timeout=0");
                 if ((@global.conn.State == System.Data.ConnectionState.Closed))
                 {
                     @global.conn.ConnectionString = @global.connectionstring;

@@ -237,29 +237,27 @@ namespace SmartPrint
                 sTax[k, 1] = dr["ID"].ToString();
                 sTax[k, 2] = dr["Taxtype"].ToString();
                 sTax[k, 3] = dr["taxname"].ToString();
-                double TaxAmt = 0;
+                double taxable = 0;
                 if (strtaxes == null)
                 {
                     // Convert.ToBoolean throws unless Is_Manual reads as "True" or "False".
                     if (Convert.ToBoolean(dr["Is_Manual"].ToString()))
                     {
-                        sTax[k, 4] = (global.dblTaxFirstStep_Calculation(strTaxStruCode, Convert.ToDouble(dblItemAmount), Convert.ToDouble(dblDiscountAmount), dr["ID"].ToString(), out TaxAmt, null)).ToString("0.00");
+                        sTax[k, 4] = (global.dblTaxFirstStep_Calculation(strTaxStruCode, Convert.ToDouble(dblItemAmount), Convert.ToDouble(dblDiscountAmount), dr["ID"].ToString(), out taxable, null)).ToString("0.00");
                     }
                     else
-                        sTax[k, 4] = (global.dblTaxFirstStep_Calculation(strTaxStruCode, Convert.ToDouble(dblItemAmount), Convert.ToDouble(dblDiscountAmount), dr["ID"].ToString(), out TaxAmt, null)).ToString("0.00");
+                        sTax[k, 4] = (global.dblTaxFirstStep_Calculation(strTaxStruCode, Convert.ToDouble(dblItemAmount), Convert.ToDouble(dblDiscountAmount), dr["ID"].ToString(), out taxable, null)).ToString("0.00");
                 }
                 else
                 {
                     if (Convert.ToBoolean(dr["Is_Manual"].ToString()))
                     {
-                        sTax[k, 4] = (global.dblTaxFirstStep_Calculation(strTaxStruCode, Convert.ToDouble(dblItemAmount), Convert.ToDouble(dblDiscountAmount), dr["ID"].ToString(), out TaxAmt, strtaxes)).ToString("0.00");
+                        sTax[k, 4] = (global.dblTaxFirstStep_Calculation(strTaxStruCode, Convert.ToDouble(dblItemAmount), Convert.ToDouble(dblDiscountAmount), dr["ID"].ToString(), out taxable, strtaxes)).ToString("0.00");
                     }
                     else
-                        sTax[k, 4] = (global.dblTaxFirstStep_Calculation(strTaxStruCode, Convert.ToDouble(dblItemAmount), Convert.ToDouble(dblDiscountAmount), dr["ID"].ToString(), out TaxAmt, strtaxes)).ToString("0.00");
+                        sTax[k, 4] = (global.dblTaxFirstStep_Calculation(strTaxStruCode, Convert.ToDouble(dblItemAmount), Convert.ToDouble(dblDiscountAmount), dr["ID"].ToString(), out taxable, strtaxes)).ToString("0.00");
                 }
-                // TaxAmt holds the taxable base returned through the out parameter, not the tax
-                // itself. The tax is in column 4.
-                sTax[k, 5] = TaxAmt.ToString("0.00");
+                sTax[k, 5] = taxable.ToString("0.00");
                 k++;
 
             }
