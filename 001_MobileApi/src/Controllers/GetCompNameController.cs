@@ -13,7 +13,7 @@ namespace MobileApi.Controllers
         {
             try
             {
-                string compNmae = "";
+                string compName = "";
                 using SqlConnection conn = new SqlConnection(MobileApi.Model.global.Getconnectionstring());
                 conn.Open();
                 SqlDataAdapter adap = new SqlDataAdapter("select comp_Name from POS_Comp where property_ID=@propertyid", conn);
@@ -22,10 +22,10 @@ namespace MobileApi.Controllers
                 adap.Fill(dsl);
                 foreach(DataRow dr in dsl.Tables[0].Rows)
                 {
-                    compNmae = dr[0].ToString();
+                    compName = dr[0].ToString();
                 }
                 conn.Close();
-                return compNmae;
+                return compName;
             }
             catch (Exception)
             {

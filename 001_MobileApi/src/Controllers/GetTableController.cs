@@ -13,19 +13,19 @@ namespace MobileApi.Controllers
         private string findcolor(string tableNo, SqlConnection conn, string propertyid, string pos)
         {
             string st = "";
-            bool isTSOity = false;
+            bool isTSO = false;
 
             DataSet ds11 = @global.getdataset("select ViewOrders_Popup,TSO from POS_Config", "tbl");
             foreach (DataRow row11 in ds11.Tables[0].Rows)
             {
                 if (row11["TSO"].ToString() != "")
                 {
-                    isTSOity = Convert.ToBoolean(row11["TSO"]);
+                    isTSO = Convert.ToBoolean(row11["TSO"]);
                 }
 
             }
 
-            if (isTSOity)
+            if (isTSO)
             {
                 SqlDataAdapter sda1 = new SqlDataAdapter("select sts from POS_ORDER_TRN where property_id=@propertyid  and POSID=@pos and tbl=@tbl and STS='O'", conn);
                 sda1.SelectCommand.Parameters.AddWithValue("@propertyid", propertyid);

@@ -189,7 +189,7 @@ namespace MobileApi.Model
                 bool blMSTcode = false;
                 double dblround = 0;
                 string strsession = "";
-                string strcardnt = "";
+                string strcardno = "";
                 string Order_No = "";
                 DataSet ds = new DataSet();
                 SqlDataAdapter sda = new SqlDataAdapter();
@@ -336,7 +336,7 @@ namespace MobileApi.Model
                             // one wins.
                             if (dr4["CC_No"].ToString() != "" && dr4["Sett_Typ"].ToString() == "P")
                             {
-                                strcardnt = dr4["CC_No"].ToString();
+                                strcardno = dr4["CC_No"].ToString();
                                 SqlDataAdapter sdacard = new SqlDataAdapter("select session from POS_card_trn_DATA where c_no=@cno and trn_refno=@billno and dt=@dt", con);
                                 sdacard.SelectCommand.Parameters.AddWithValue("@cno", dr4["CC_No"].ToString());
                                 sdacard.SelectCommand.Parameters.AddWithValue("@billno", BillNo ?? "");
@@ -347,7 +347,7 @@ namespace MobileApi.Model
                                 {
                                     strsession = dr5["session"].ToString();
                                     SqlDataAdapter sdacard2 = new SqlDataAdapter("select * from POS_card_master_DATA where Card_No=@cardno and Session=@session", con);
-                                    sdacard2.SelectCommand.Parameters.AddWithValue("@cardno", strcardnt);
+                                    sdacard2.SelectCommand.Parameters.AddWithValue("@cardno", strcardno);
                                     sdacard2.SelectCommand.Parameters.AddWithValue("@session", strsession);
                                     DataSet dscard2 = new DataSet();
                                     sdacard2.Fill(dscard2);
@@ -395,7 +395,7 @@ namespace MobileApi.Model
                         sda2ord.SelectCommand.Parameters.AddWithValue("@dt", dt.ToString("yyyy/MM/dd"));
                         DataSet ds2ord = new DataSet();
                         sda2ord.Fill(ds2ord);
-                        string strvarants = "";
+                        string strvariants = "";
                         foreach (DataRow dr4 in ds2ord.Tables[0].Rows)
                         {
                                 // Gathers the order numbers with a trailing comma, which is
@@ -436,7 +436,7 @@ namespace MobileApi.Model
 
                                     }
                                 }
-                                strvarants = "";
+                                strvariants = "";
                                 SqlDataAdapter sda1var = new SqlDataAdapter("Select * from POS_Variant_Trn a,POS_Variant b where a.variant_Code=b.Variant_Code   and POSid=@poscode and Order_No=@orderno and a.ITEMid=@itemid and S_No=@sno", con);
                                 sda1var.SelectCommand.Parameters.AddWithValue("@poscode", poscode ?? "");
                                 sda1var.SelectCommand.Parameters.AddWithValue("@orderno", dr4["Order_No"].ToString());
@@ -449,12 +449,12 @@ namespace MobileApi.Model
                                     // The variant names are joined with a trailing slash, for
                                     // example "Large/Spicy/". This string is part of the key used
                                     // to merge lines.
-                                    strvarants = strvarants + dr4var["Variant_Name"].ToString() + "/";
+                                    strvariants = strvariants + dr4var["Variant_Name"].ToString() + "/";
                                 }
                                 // A line merges into the first earlier row with the same id, name
                                 // and variant string; its quantity is added to that row, whose
                                 // rate applies.
-                                int same = Enumerable.Range(0, variants.Count).FirstOrDefault(y => (string)itemcode[y] == dr4item["Itemid"].ToString() && (string)itemname[y] == strname && (string)variants[y] == strvarants, -1);
+                                int same = Enumerable.Range(0, variants.Count).FirstOrDefault(y => (string)itemcode[y] == dr4item["Itemid"].ToString() && (string)itemname[y] == strname && (string)variants[y] == strvariants, -1);
                                 if (same >= 0)
                                 {
                                     // The first time, a quantity is stored as the raw column
@@ -470,7 +470,7 @@ namespace MobileApi.Model
                                     itemrate.Add(dr4item["Item_Rate"].ToString());
                                     itemhsn.Add(findhsncode(dr4item["ItemID"].ToString()));
                                     itemRemark.Add(dr4item["Item_Remark"].ToString());
-                                    variants.Add(strvarants);
+                                    variants.Add(strvariants);
                                     itemcombo.Add("");
                                     // Every parallel list gets exactly one entry here, so index y
                                     // refers to the same line in each list. Batch and MRP are not
