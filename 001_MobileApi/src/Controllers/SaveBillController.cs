@@ -76,7 +76,7 @@ namespace MobileApi.Controllers
                             dr2["STS"] = item.sts;
                             DataSet dsstk = new DataSet();
                             SqlDataAdapter dastk = new SqlDataAdapter("select Item_Open from POS_ITEM_MST where ID=@itemcode", con);
-                            dastk.SelectCommand.Parameters.AddWithValue("@itemcode", Convert.ToString(item.itemcode) ?? "");
+                            dastk.SelectCommand.Parameters.AddWithValue("@itemcode", item.itemcode ?? "");
                             dastk.Fill(dsstk, "tbl");
                             foreach (DataRow dstk in dsstk.Tables[0].Rows)
                             {
@@ -113,7 +113,7 @@ namespace MobileApi.Controllers
                             dr2["STS"] = item.sts;
                             DataSet dsstk = new DataSet();
                             SqlDataAdapter dastk = new SqlDataAdapter("select Item_Open from POS_ITEM_MST where ID=@itemcode", con);
-                            dastk.SelectCommand.Parameters.AddWithValue("@itemcode", Convert.ToString(item.itemcode) ?? "");
+                            dastk.SelectCommand.Parameters.AddWithValue("@itemcode", item.itemcode ?? "");
                             dastk.Fill(dsstk, "tbl");
                             foreach (DataRow dstk in dsstk.Tables[0].Rows)
                             {
