@@ -672,11 +672,11 @@ namespace MobileApi.Model
                     
                     if (ShowFlag == true)
                     {
-                        strprn = strprn + "Sub Total             " + Convert.ToDouble(dblbillamt).ToString("0.00").PadLeft(10) + "\n";
+                        strprn = strprn + "Sub Total             " + dblbillamt.ToString("0.00").PadLeft(10) + "\n";
                     }
                     else
                     {
-                        strprn = strprn + System.Convert.ToChar(27).ToString() + "!" + System.Convert.ToChar(8).ToString() + "Sub Total             " + Convert.ToDouble(dblbillamt).ToString("0.00").PadLeft(10) + "\n";
+                        strprn = strprn + System.Convert.ToChar(27).ToString() + "!" + System.Convert.ToChar(8).ToString() + "Sub Total             " + dblbillamt.ToString("0.00").PadLeft(10) + "\n";
 
                     }
                     string strdiscper = "";
@@ -705,11 +705,11 @@ namespace MobileApi.Model
                     {
                         // The gross amount is the stored bill total, so it can differ from the
                         // subtotal less discounts plus tax.
-                        strprn = strprn + "Gross Amount".PadRight(22) + Convert.ToDouble(billamt).ToString("0.00").PadLeft(10) + "\n";
+                        strprn = strprn + "Gross Amount".PadRight(22) + billamt.ToString("0.00").PadLeft(10) + "\n";
                     }
                     else
                     {
-                        strprn = strprn + System.Convert.ToChar(27).ToString() + "!" + System.Convert.ToChar(16).ToString() + "Gross Amount".PadRight(22) + Convert.ToDouble(billamt).ToString("0.00").PadLeft(10) + "\n";
+                        strprn = strprn + System.Convert.ToChar(27).ToString() + "!" + System.Convert.ToChar(16).ToString() + "Gross Amount".PadRight(22) + billamt.ToString("0.00").PadLeft(10) + "\n";
                     }
                     strprn = strprn + "--------------------------------" + "\n";
                     // Change is tender minus the stored total. A tender below the total prints a
