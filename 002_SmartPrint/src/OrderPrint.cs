@@ -22,8 +22,8 @@ namespace SmartPrint
         /// </summary>
         int taxcount = 0;
         /// <summary>
-        /// One row per active tax code, in ID order. Columns: 0 tax name, 1 and 2 "0" (not read), 3
-        /// tax type, 4 tax ID, 5 manual flag.
+        /// One row per active tax code, in ID order. Columns: 0 tax name, 3 tax type, 4 tax ID, 5
+        /// manual flag; 1 and 2 are not used.
         /// </summary>
         private string[,] m_strTax;
 
@@ -335,8 +335,6 @@ namespace SmartPrint
                 while (oRDataReader.Read())
                 {
                     m_strTax[count, 0] = oRDataReader[0].ToString();
-                    m_strTax[count, 1] = "0";
-                    m_strTax[count, 2] = "0";
                     m_strTax[count, 3] = oRDataReader[1].ToString();
                     m_strTax[count, 4] = oRDataReader[2].ToString();
                     m_strTax[count, 5] = oRDataReader[3].ToString();
