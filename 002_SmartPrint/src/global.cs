@@ -57,7 +57,6 @@ namespace SmartPrint
                 using (StreamWriter w = new StreamWriter(logdir + "/SmartPrint" + DateTime.Now.ToString("ddMMyyyy") + ".txt", true))
                 {
                     w.WriteLine(DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss") + " " + msg);
-                    w.Close();
                 }
             }
             catch (Exception)
