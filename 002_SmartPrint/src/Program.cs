@@ -42,7 +42,7 @@ namespace SmartPrint
 
             // The Run entry is written before this check, so a second copy still refreshes the
             // autostart path before it exits.
-            if (Process.GetProcesses().Count(p => p.ProcessName == thisprocessname) > 1)
+            if (Process.GetProcessesByName(thisprocessname).Length > 1)
                 return;
 
             checkconnection();
